@@ -1,0 +1,383 @@
+using System;
+using System.Drawing;
+
+namespace clsImgAggrPrj
+{
+    public class clsSlopeCoordinate
+    {
+        stDetectorGeometry m_stDetec;
+
+        public PointF Center { get; set; }
+        public double Distance { get; set; }
+        public double PixDistance
+        {
+            get
+            {
+                return Distance / (PxDist * PxPitch);
+            }
+        }
+
+        private double m_dPxWidth = double.NaN;
+        public double PxWidth
+        {
+            get
+            {
+                return m_dPxWidth;
+            }
+        }
+
+        private double m_dPxHeight = double.NaN;
+        public double PxHeight
+        {
+            get
+            {
+                return m_dPxHeight;
+            }
+        }
+
+        public double PxDist
+        {
+            get
+            {
+                return (PxWidth + PxHeight) / 2.0;
+            }
+        }
+        public double PxPitch { get; set; }
+        public double Horizontal { get; set; } = double.NaN;
+        public double RadHorizontal
+        {
+            get
+            {
+                return clsSettingUtil.getRadianFromDegree(Horizontal);
+            }
+        }
+        public double Vertical { get; set; } = double.NaN;
+        public double RadVertical
+        {
+            get
+            {
+                return clsSettingUtil.getRadianFromDegree(Vertical);
+            }
+        }
+
+        public double GetTwoTheta(double dRadius)
+        {
+            return Math.Atan(dRadius / Distance);
+        }
+
+        public clsSlopeCoordinate(PointF pfCenter, double dDistance, double dPxWidth, double dPxHeight, double dPxPitch, double dHorizontal = double.NaN, double dVertical = double.NaN)
+        {
+            Center = new PointF(pfCenter.X, pfCenter.Y);
+            Distance = dDistance;
+            m_dPxWidth = dPxWidth;
+            m_dPxHeight = dPxHeight;
+            PxPitch = dPxPitch;
+            Horizontal = dHorizontal;
+            Vertical = dVertical;
+
+            m_stDetec.dR = new double[3];
+            m_stDetec.dP = new double[3];
+            m_stDetec.dP[0] = Center.X;
+            m_stDetec.dP[1] = Center.Y;
+            m_stDetec.dP[2] = Distance / (PxDist * PxPitch);
+        }
+
+        public clsSlopeCoordinate(clsSlopeCoordinate src)
+        {
+            Center = new PointF(src.Center.X, src.Center.Y);
+            Distance = src.Distance;
+            m_dPxWidth = src.PxWidth;
+            m_dPxHeight = src.PxHeight;
+            PxPitch = src.PxPitch;
+            Horizontal = src.Horizontal;
+            Vertical = src.Vertical;
+
+            m_stDetec.dR = new double[3];
+            m_stDetec.dP = new double[3];
+            m_stDetec.dP[0] = Center.X;
+            m_stDetec.dP[1] = Center.Y;
+            m_stDetec.dP[2] = Distance / (PxDist * PxPitch);
+        }
+
+        ~clsSlopeCoordinate()
+        {
+            GC.Collect();
+        }
+
+        Point GetCoordinatePos(double dAngle, double dTheta)
+        {
+            int ix = 0;
+            int iy = 0;
+
+            PointF pf = GetPointToAngle(dTheta, dAngle);
+            ix = (int)Math.Round(pf.X, 0, MidpointRounding.ToEven);
+            iy = (int)Math.Round(pf.Y, 0, MidpointRounding.ToEven);
+
+            return new Point(ix, iy);
+        }
+
+        public Point[] GetCoordinateArr(double dRadius, double dTheta, int iSector)
+        {
+            Point[] ret = new Point[iSector];
+
+            double dDiv = 360.0 / iSector;
+
+            for (int i = 0; i < iSector; i++)
+            {
+                ret[i] = GetCoordinatePos(dDiv * i, dTheta);
+            }
+            return ret;
+        }
+
+        public PointF GetPointToAngle(double dTheta, double dAngle)
+        {
+            double dThetaRad = 2.0 * dTheta;
+            double dAngleRad = clsSettingUtil.getRadianFromDegree(dAngle);
+
+            double dPx = Math.Cos(dAngleRad);
+            double dPy = Math.Sin(dAngleRad);
+            double dGamma = GetGammaWithTilts(dPx, dPy);
+            double dBeta = Math.PI - dThetaRad - dGamma;
+
+            double dModRadius = Distance / (PxDist * PxPitch);
+
+            var dwAP = dModRadius * Math.Sin(dThetaRad) / Math.Sin(dBeta);
+            var px = Center.X + dwAP * Math.Cos(dAngleRad);
+            var py = Center.Y + dwAP * Math.Sin(dAngleRad);
+
+            return new PointF((float)px, (float)py);
+        }
+
+        public PointF GetCenterToConvPoint(double dTheta, double dAngle, PointF pfAft)
+        {
+            PointF retPt = new PointF();
+            double dThetaRad = 2.0 * dTheta;
+            double dAngleRad = clsSettingUtil.getRadianFromDegree(dAngle);
+
+            double dPx = Math.Cos(dAngleRad);
+            double dPy = Math.Sin(dAngleRad);
+            double dGamma = GetGammaWithTilts(dPx, dPy);
+            double dBeta = Math.PI - dThetaRad - dGamma;
+            double dModRadius = Distance / (PxDist * PxPitch);
+
+            double dwAP = dModRadius * Math.Sin(dThetaRad) / Math.Sin(dBeta);
+            retPt.X = pfAft.X - (float)(dwAP * Math.Cos(dAngleRad));
+            retPt.Y = pfAft.Y - (float)(dwAP * Math.Sin(dAngleRad));
+
+            return retPt;
+        }
+
+        public double GetDistanceToPoint(double dAngle, System.Drawing.PointF pfPos)
+        {
+            double dD = clsSettingUtil.getDistance2Point(Center, pfPos);
+            double dTheta = GetThetaWithTilts(pfPos.X, pfPos.Y);
+            double dThetaRad = 2.0 * dTheta;
+            return dD / Math.Tan(dThetaRad) * (PxDist * PxPitch);
+        }
+
+        public double GetRadiusToTilts(double dTwoTheta, double dModRadius, double dAngle, double dRadHorizontal, double dRadVertical)
+        {
+            double dAngleRad = clsSettingUtil.getRadianFromDegree(dAngle);
+            SetDetecTilts(dRadHorizontal, dRadVertical);
+            double dPx = Math.Cos(dAngleRad);
+            double dPy = Math.Sin(dAngleRad);
+            double dGamma = GetGammaWithTilts(dPx, dPy);
+            double dBeta = Math.PI - dTwoTheta - dGamma;
+
+            return dModRadius * Math.Sin(dBeta) / Math.Sin(dTwoTheta) * Math.Tan(dTwoTheta);
+        }
+        private void SetDetecTilts(double dRadHorizontal, double dRadVertical)
+        {
+            m_stDetec.bUsed = true;
+            m_stDetec.dR[0] = dRadVertical;
+            m_stDetec.dR[1] = dRadHorizontal;
+            m_stDetec.dR[2] = 0.0;
+            UpdateDetectorStruct();
+        }
+
+        private double GetThetaWithTilts(double px, double py)
+        {
+            return GetPixelTheta(px, py);
+        }
+        private double GetGammaWithTilts(double px, double py)
+        {
+            return GetGammaWithTilts(px, py, RadHorizontal, RadVertical);
+        }
+
+        private double GetGammaWithTilts(double px, double py, double dRadHorizontal, double dRadVertical)
+        {
+            SetDetecTilts(dRadHorizontal, dRadVertical);
+            return GetPixelGamma(px, py);
+        }
+
+        void UpdateDetectorStruct()
+        {
+            if (!m_stDetec.bUsed)
+            {
+                return;
+            }
+
+            double drx = m_stDetec.dR[0];
+            double dry = m_stDetec.dR[1];
+            double drz = m_stDetec.dR[2];
+            m_stDetec.bInverse = false;
+            m_stDetec.dInvDatA = 0.0;
+            m_stDetec.dInv00 = 0.0;
+            m_stDetec.dInv01 = 0.0;
+            m_stDetec.dInv02 = 0.0;
+            m_stDetec.dInv10 = 0.0;
+            m_stDetec.dInv11 = 0.0;
+            m_stDetec.dInv12 = 0.0;
+            m_stDetec.dInv20 = 0.0;
+            m_stDetec.dInv21 = 0.0;
+            m_stDetec.dInv22 = 0.0;
+            double dKai = Math.Sqrt(Math.Pow(drx, 2) + Math.Pow(dry, 2) + Math.Pow(drz, 2));
+            if (dKai == 0.0)
+            {
+                m_stDetec.dRho00 = 1.0;
+                m_stDetec.dRho01 = 0.0;
+                m_stDetec.dRho02 = 0.0;
+                m_stDetec.dRho10 = 0.0;
+                m_stDetec.dRho11 = 1.0;
+                m_stDetec.dRho12 = 0.0;
+                m_stDetec.dRho20 = 0.0;
+                m_stDetec.dRho21 = 0.0;
+                m_stDetec.dRho22 = 1.0;
+                return;
+            }
+            drx /= dKai;
+            dry /= dKai;
+            drz /= dKai;
+            double dCosKai = Math.Cos(dKai);
+            double dSinKai = Math.Sin(dKai);
+            double dActKai = 1.0 - dCosKai;
+            m_stDetec.dRho00 = dCosKai + drx * drx * dActKai;
+            m_stDetec.dRho01 = drx * dry * dActKai - drz * dSinKai;
+            m_stDetec.dRho02 = dry * dSinKai + drx * drz * dActKai;
+            m_stDetec.dRho10 = drz * dSinKai + drx * dry * dActKai;
+            m_stDetec.dRho11 = dCosKai + dry * dry * dActKai;
+            m_stDetec.dRho12 = -dry * dSinKai + dry * drz * dActKai;
+            m_stDetec.dRho20 = -dry * dSinKai + drx * drz * dActKai;
+            m_stDetec.dRho21 = drx * dSinKai + dry * drz * dActKai;
+            m_stDetec.dRho22 = dCosKai + drz * drz * dActKai;
+            double dSiki1 = m_stDetec.dRho00 * m_stDetec.dRho11 * m_stDetec.dRho22;
+            double dSiki2 = m_stDetec.dRho10 * m_stDetec.dRho21 * m_stDetec.dRho02;
+            double dSiki3 = m_stDetec.dRho20 * m_stDetec.dRho01 * m_stDetec.dRho12;
+            double dSiki4 = m_stDetec.dRho00 * m_stDetec.dRho21 * m_stDetec.dRho12;
+            double dSiki5 = m_stDetec.dRho20 * m_stDetec.dRho11 * m_stDetec.dRho02;
+            double dSiki6 = m_stDetec.dRho10 * m_stDetec.dRho01 * m_stDetec.dRho22;
+            double dSiki = dSiki1 + dSiki2 + dSiki3 - (dSiki4 + dSiki5 + dSiki6);
+            if (dSiki != 0.0)
+            {
+                m_stDetec.bInverse = true;
+                m_stDetec.dInvDatA = 1.0 / dSiki;
+                m_stDetec.dInv00 = m_stDetec.dRho11 * m_stDetec.dRho22 - m_stDetec.dRho12 * m_stDetec.dRho21;
+                m_stDetec.dInv01 = m_stDetec.dRho02 * m_stDetec.dRho21 - m_stDetec.dRho01 * m_stDetec.dRho22;
+                m_stDetec.dInv02 = m_stDetec.dRho01 * m_stDetec.dRho12 - m_stDetec.dRho02 * m_stDetec.dRho11;
+                m_stDetec.dInv10 = m_stDetec.dRho12 * m_stDetec.dRho20 - m_stDetec.dRho10 * m_stDetec.dRho22;
+                m_stDetec.dInv11 = m_stDetec.dRho00 * m_stDetec.dRho22 - m_stDetec.dRho02 * m_stDetec.dRho20;
+                m_stDetec.dInv12 = m_stDetec.dRho02 * m_stDetec.dRho10 - m_stDetec.dRho00 * m_stDetec.dRho12;
+                m_stDetec.dInv20 = m_stDetec.dRho10 * m_stDetec.dRho21 - m_stDetec.dRho11 * m_stDetec.dRho20;
+                m_stDetec.dInv21 = m_stDetec.dRho01 * m_stDetec.dRho20 - m_stDetec.dRho00 * m_stDetec.dRho21;
+                m_stDetec.dInv22 = m_stDetec.dRho00 * m_stDetec.dRho11 - m_stDetec.dRho01 * m_stDetec.dRho10;
+            }
+        }
+
+        double GetPixelGamma(double px, double py)
+        {
+            double[] saCenter = new double[3];
+            double[] saCenterAfter = { 0.0, 0.0, 1.0 };
+            double dArc;
+
+            // x, y ピクセル → x, y, z 請求範囲（正規化なし）
+
+            ConvPixel3XYZ(px, py, ref saCenter);
+
+            double[] saCropCenter = new double[3];
+            NormalizeVector(saCenter, ref saCropCenter);
+
+            double dIsect = saCenterAfter[0] * saCropCenter[0] + saCenterAfter[1] * saCropCenter[1] + ((saCenterAfter[2]) * (saCropCenter[2]));
+            dArc = Math.Acos(dIsect);
+            return ((Math.PI) - dArc);
+        }
+
+        double GetPixelTheta(double px, double py)
+        {
+            double[] saCenter = new double[3];
+            double[] saCenterAfter = { 0.0, 0.0, 1.0 };
+            double dArc;
+
+            // x, y ピクセル → x, y, z 請求範囲（正規化なし）
+            ConvPixel2XYZ(px, py, ref saCenter);
+
+            double[] saCropCenter = new double[3];
+            // 請求範囲ベクトルを正規化
+            NormalizeVector(saCenter, ref saCropCenter);
+
+            double dIsect = saCenterAfter[0] * saCropCenter[0] + saCenterAfter[1] * saCropCenter[1] + ((saCenterAfter[2]) * (saCropCenter[2]));
+            dArc = Math.Acos(dIsect);
+            return dArc / 2.0;
+        }
+
+        void ConvPixel3XYZ(double px, double py, ref double[] retArr)
+        {
+            double wkX = px;
+            double wkY = py;
+            double zfX;
+            double zfY;
+            double zfZ;
+
+            double[] saCenter = { 0, 0, 0 };
+            zfX = m_stDetec.dRho00 * (wkX) + m_stDetec.dRho01 * (wkY) + m_stDetec.dRho02 * (saCenter[2]);
+            zfY = m_stDetec.dRho10 * (wkX) + m_stDetec.dRho11 * (wkY) + m_stDetec.dRho12 * (saCenter[2]);
+            zfZ = m_stDetec.dRho20 * (wkX) + m_stDetec.dRho21 * (wkY) + m_stDetec.dRho22 * (saCenter[2]);
+
+            retArr[0] = zfX;
+            retArr[1] = zfY;
+            retArr[2] = zfZ;
+        }
+
+
+        void ConvPixel2XYZ(double px, double py, ref double[] retArr)
+        {
+            double wkX = px - m_stDetec.dP[0];
+            double wkY = py - m_stDetec.dP[1];
+            double zfX;
+            double zfY;
+            double zfZ;
+
+            double[] saCenter = { 0, 0, 0 };
+            zfX = m_stDetec.dRho00 * (wkX) + m_stDetec.dRho01 * (wkY) + m_stDetec.dRho02 * (saCenter[2]);
+            zfY = m_stDetec.dRho10 * (wkX) + m_stDetec.dRho11 * (wkY) + m_stDetec.dRho12 * (saCenter[2]);
+            zfZ = m_stDetec.dRho20 * (wkX) + m_stDetec.dRho21 * (wkY) + m_stDetec.dRho22 * (saCenter[2]);
+            zfZ = zfZ + m_stDetec.dP[2];
+
+            retArr[0] = zfX;
+            retArr[1] = zfY;
+            retArr[2] = zfZ;
+        }
+
+        public bool NormalizeVector(double[] dVector, ref double[] retVector)
+        {
+
+            bool ret = true;
+            retVector = new double[3];
+            double dLen = Math.Sqrt(Math.Pow(dVector[0], 2) + Math.Pow(dVector[1], 2) + Math.Pow(dVector[2], 2));
+            if (dLen == 0.0)
+            {
+                ret = false;
+            }
+            else
+            {
+                retVector[0] = dVector[0] / dLen;
+                retVector[1] = dVector[1] / dLen;
+                retVector[2] = dVector[2] / dLen;
+                ret = true;
+            }
+            return ret;
+        }
+
+    };
+
+
+}

@@ -1,0 +1,32 @@
+using System;
+using System.Collections.Generic;
+
+namespace clsImgAggrPrj
+{
+	public class clsSurveyCalData : ICloneable
+	{
+		public double d;
+		public bool bEnabled;
+		public stImageInfo[] stArrData;
+		/// <summary>
+		/// IClonable
+		/// </summary>
+		/// <returns></returns>
+		public clsSurveyCalData Clone()  
+		{  
+			clsSurveyCalData cloneObj = new clsSurveyCalData();
+			cloneObj.d = this.d;
+			cloneObj.bEnabled = this.bEnabled;
+			cloneObj.stArrData = new stImageInfo[this.stArrData.Length];
+			this.stArrData.CopyTo(cloneObj.stArrData, 0);
+
+			return cloneObj;  
+		}  
+		object ICloneable.Clone()  
+		{  
+			return Clone();  
+		}
+	}
+
+	
+}
