@@ -220,6 +220,11 @@ namespace clsImgAggrPrj
                         dave = dtotal / enable;
                     }
 
+                    // ヒストグラム(平均値の算出対象データ)
+                    stHistogram[] arrHist = GetHistogram(arrImgData.Where((dval, i) => arrState[i] == 0).ToArray());
+                    retHistData = string.Join("\t", arrHist.Select(h => h.Data));
+                    retHistNum = string.Join("\t", arrHist.Select(h => h.Num));
+
                     // 分散, 標準偏差
                     GetVarianceStdDev(arrImgData, arrState, dave, enable, out dvariance, out dstddev);
                 }

@@ -78,8 +78,7 @@ namespace clsImgAggrPrj
                 MaskData = new int[mask_data.Length][];
                 for (int i = 0; i < mask_data.Length; i++)
                 {
-                    this.MaskData[i] = new int[mask_data[i].Length];
-                    Array.Copy(mask_data[i], MaskData[i], mask_data[i].Length);
+                    this.MaskData[i] = Array.ConvertAll(mask_data[i], b => b ? 1 : 0);
                 }
             }
           

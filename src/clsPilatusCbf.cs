@@ -54,8 +54,9 @@ namespace clsImgAggrPrj
         //---------------------------------------------------------------------------------------------
         public bool SetHeaderData(string sFile, ref string retErr)
         {
-            retErr = "";
-            return false;
+            bool bRet = SetHeaderInfo(sFile);
+            retErr = ErrMsg;
+            return bRet;
         }
 
         //---------------------------------------------------------------------------------------------
@@ -440,7 +441,7 @@ namespace clsImgAggrPrj
 
                 if (!GetImageText(byData, ref byArr))
                 {
-                    return bRet;
+                    return false;
                 }
 
                 //ヘッダーのみ

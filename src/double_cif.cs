@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Drawing;
+using System.Diagnostics;
+using System.Globalization;
+using System.IO;
 
 namespace clsImgAggrPrj
 {
@@ -362,6 +365,18 @@ namespace clsImgAggrPrj
             bool ret = false;
             try
             {
+                for (int i = 0; i < arrFile.Length; i++)
+                {
+                    if (arrFile[i].Length == 0) { continue; }
+                    string[,] arrData = setStrArrToImgInfo(arrImg[i].stArrData, ref retDefData[i]);
+                    List<string> arrLine = new List<string>();
+                    for (int j = 0; j < (arrData?.GetLength(0) ?? 0); j++)
+                    {
+                        arrLine.Add(arrData[j, 0] + "\t" + arrData[j, 1]);
+                    }
+                    File.WriteAllLines(arrFile[i], arrLine);
+                    retCmdPath[i] = arrFile[i].Replace(@"\", @"\\");
+                }
                 ret = true;
             }
             catch (Exception) { ret = false; }
@@ -489,6 +504,42 @@ namespace clsImgAggrPrj
             double dAngle, string sSaveFile,
             ref stSurveyPeak[] retPeak)
         {
+            //---
+            // Gnuplotが保存した変数(name = value)を読み込む
+            Dictionary<string, double> dicVal = new Dictionary<string, double>();
+            foreach (string sLine in File.ReadAllLines(sSaveFile))
+            {
+                string[] arrItem = sLine.Split('=');
+                double dVal = 0;
+                if (!sLine.StartsWith("#") && arrItem.Length == 2 &&
+                    double.TryParse(arrItem[1].Trim(), NumberStyles.Float, CultureInfo.InvariantCulture, out dVal))
+                {
+                    dicVal[arrItem[0].Trim()] = dVal;
+                }
+            }
+
+            //---
+            // フィッティングした中心位置のピクセルをピークとする
+            int k = 0;
+            for (int i = 0; i < arrDef.Length; i++)
+            {
+                if (!arrDef[i].bEnabled) { continue; }
+                double dCenter = 0;
+                if (dicVal.TryGetValue(arrParam[k * 4 + 1], out dCenter))
+                {
+                    int iCenter = (int)Math.Round(dCenter);
+                    foreach (stImageInfo stInfo in arrData[i].stArrData)
+                    {
+                        if (stInfo.i == iCenter)
+                        {
+                            retPeak[i].stPeak = stInfo;
+                            retPeak[i].bExist = true;
+                            break;
+                        }
+                    }
+                }
+                k++;
+            }
         }
 
         /// <summary>
@@ -557,11 +608,43 @@ namespace clsImgAggrPrj
 
             try
             {
+                string[] arrParam = null;
+                getGnuCommand(arrDef, fitPath, savePath, cmdPath, bPlot, ref arrGnuCmd, ref arrParam);
+
+                ProcessStartInfo psi = new ProcessStartInfo("gnuplot");
+                psi.UseShellExecute = false;
+                psi.CreateNoWindow = true;
+                psi.RedirectStandardInput = true;
+                psi.RedirectStandardError = true;
+                using (Process proc = Process.Start(psi))
+                {
+                    foreach (string sCmd in arrGnuCmd)
+                    {
+                        proc.StandardInput.WriteLine(sCmd);
+                    }
+                    proc.StandardInput.Close();
+                    proc.StandardError.ReadToEnd();
+                    proc.WaitForExit();
+                }
+
+                getFindPeak(arrParam, d, arrSur, arrDef, dAngle, savePath, ref retPeak);
                 ret = true;
             }
             catch (Exception e)
             {
                 this.ERR_MSG = e.Message;
+            }
+            finally
+            {
+                //---
+                // 一時ファイルを削除する
+                if (!m_bDebug)
+                {
+                    foreach (string sFile in arrCmd)
+                    {
+                        if (sFile.Length > 0) { File.Delete(sFile); }
+                    }
+                }
             }
 
             return ret;

@@ -471,7 +471,7 @@ namespace clsImgAggrPrj
             dataVal.stTag = new stIFDTag();
             dataVal.stTag.iId = IFD_TAG[IFD_TAG_INDEX_IMGHEIGHT].iId;
             dataVal.stTag.sTag = IFD_TAG[IFD_TAG_INDEX_IMGHEIGHT].sTag;
-            dataVal.iDataType = 34;
+            dataVal.iDataType = 4;
             dataVal.iDataNum = 1;
             dataVal.iData = iHeight;
             m_arrIFDInfo.Add(dataVal);

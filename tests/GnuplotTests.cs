@@ -1,0 +1,43 @@
+using System;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace clsImgAggrPrj.Tests
+{
+    public class GnuplotTests
+    {
+        private static clsSurveyCalData getProfile(double dCenter, bool bEnabled)
+        {
+            clsSurveyCalData cSur = new clsSurveyCalData();
+            cSur.bEnabled = bEnabled;
+            cSur.stArrData = Enumerable.Range(-15, 31).Select(i => new stImageInfo
+            {
+                i = i,
+                bEnabled = true,
+                pPos = new System.Drawing.Point(100 + i, 50),
+                dValue = 10 + 100 * Math.Exp(-Math.Pow(i - dCenter, 2) / (2 * 2.0 * 2.0))
+            }).ToArray();
+            return cSur;
+        }
+
+        [Fact]
+        public void PeakToGnuplotFindsFittedCentres()
+        {
+            clsRefineCalibration cRefine = new clsRefineCalibration();
+            cRefine.init(200, 100, 36, 0.000172, new int[200][].Select(a => new int[100]).ToArray());
+            clsSurveyCalData[] arrSur = { getProfile(2.3, true), getProfile(-4.0, true), getProfile(0, false) };
+            stSurveyPeak[] arrPeak = null;
+
+            Assert.True(cRefine.getPeakToGnuplot(30, false, new double[] { 3.1, 2.5, 1.9 }, arrSur, ref arrPeak), cRefine.ERR_MSG);
+
+            Assert.True(arrPeak[0].bExist);
+            Assert.Equal(2, arrPeak[0].stPeak.i);
+            Assert.Equal(102, arrPeak[0].stPeak.pPos.X);
+            Assert.True(arrPeak[1].bExist);
+            Assert.Equal(-4, arrPeak[1].stPeak.i);
+            Assert.False(arrPeak[2].bExist);
+            Assert.Empty(Directory.GetFiles(".", "dat_30_*").Concat(Directory.GetFiles(".", "sav_30*")));
+        }
+    }
+}

@@ -1,0 +1,232 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace clsImgAggrPrj.Tests
+{
+    public class ImageFileTests
+    {
+        private readonly string m_sDir = TestFiles.NewDir();
+
+        // 4 x 3 pixels; deltas need 1, 2 and 4 bytes in byte-offset compression
+        private static readonly int[,] PIX = { { 0, 5, 300 }, { 100000, 99990, 70000 }, { -1, 7, 40000 }, { 2, 3, 4 } };
+
+        private static string[] getHeader(object cImg, emDataImage emType)
+        {
+            clsImgAggr cAggr = new clsImgAggr();
+            cAggr.ImageObjectList = new object[] { cImg };
+            return cAggr.GetOutputHeaderLine(emType);
+        }
+
+        private static void assertPixels(clsImgData cImg, int[,] arrPix, double dScale = 1)
+        {
+            Assert.Equal(arrPix.GetLength(0), cImg.Width);
+            Assert.Equal(arrPix.GetLength(1), cImg.Height);
+            for (int x = 0; x < cImg.Width; x++)
+            {
+                for (int y = 0; y < cImg.Height; y++) { Assert.Equal(arrPix[x, y] * dScale, cImg.getImgData(x, y)); }
+            }
+        }
+
+        [Fact]
+        public void PilatusTifReadsHeaderPixelsAndOutputLines()
+        {
+            string sFile = TestFiles.WriteTif(m_sDir, "a.tif", PIX, "# Pixel_size 172e-6 m x 172e-6 m\r\n# Exposure_time 1.0 s\r\n");
+            clsPilatusTif cTif = new clsPilatusTif();
+
+            Assert.True(cTif.SetImageFile(sFile), cTif.ErrMsg);
+
+            assertPixels(cTif, PIX);
+            Assert.Equal(100000, cTif.DataMax);
+            Assert.Equal(2, cTif.DataMin);
+            Assert.Equal(emDataType.Int, cTif.DataType);
+            string[] arrLine = getHeader(cTif, emDataImage.PilatusTif);
+            Assert.Contains("# ImageWidth: 4", arrLine);
+            Assert.Contains("# ImageDescription: \r\n## Pixel_size 172e-6 m x 172e-6 m\r\n## Exposure_time 1.0 s\r\n", arrLine);
+
+            clsPilatusTif cHead = new clsPilatusTif();
+            Assert.True(cHead.SetHeaderInfo(sFile));
+            Assert.Equal(3, cHead.Height);
+            Assert.True(cHead.isNullDataArr());
+        }
+
+        [Fact]
+        public void PilatusTifWrittenBytesReadBackAndCopyOfAnotherImage()
+        {
+            double[][] arrData = Enumerable.Range(0, 4).Select(x => Enumerable.Range(0, 3).Select(y => (double)PIX[x, y]).ToArray()).ToArray();
+            byte[] byArr = new clsPilatusTif().SetImgByteData(4, 3, 1024, "# Exposure_time 2.0 s\r\n", arrData);
+            string sFile = Path.Combine(m_sDir, "w.tif");
+            File.WriteAllBytes(sFile, byArr);
+
+            clsPilatusTif cTif = new clsPilatusTif();
+            Assert.True(cTif.SetImageFile(sFile, emDataType.Int), cTif.ErrMsg);
+            assertPixels(cTif, PIX);
+            Assert.Equal(4, cTif.IFDInfoDatas.Single(st => st.stTag.sTag == "ImageLength").iDataType);
+            Assert.Equal("# Exposure_time 2.0 s\r\n", cTif.IFDInfoDatas.Single(st => st.stTag.sTag == "ImageDescription").sData);
+
+            clsPilatusCbf cCbf = new clsPilatusCbf();
+            Assert.True(cCbf.SetImageFile(TestFiles.WriteCbf(m_sDir, "c.cbf", PIX)));
+            clsPilatusTif cCopy = new clsPilatusTif(cCbf);
+            assertPixels(cCopy, PIX);
+            Assert.Equal(4, cCopy.IFDInfoDatas.Single(st => st.stTag.sTag == "ImageWidth").iData);
+            Assert.Equal(cCbf.FileList, cCopy.FileList);
+        }
+
+        [Fact]
+        public void PilatusCbfReadsHeaderAndByteOffsetPixels()
+        {
+            string sFile = TestFiles.WriteCbf(m_sDir, "a.cbf", PIX);
+            clsPilatusCbf cCbf = new clsPilatusCbf();
+
+            Assert.True(cCbf.SetImageFile(sFile), cCbf.ErrMsg);
+
+            assertPixels(cCbf, PIX);
+            Assert.Equal(100000, cCbf.DataMax);
+            Assert.Equal(2, cCbf.DataMin);
+            Assert.Equal(emDataType.Int, cCbf.DataType);
+            string[] arrLine = getHeader(cCbf, emDataImage.PilatusCbf);
+            Assert.Equal("## Version: VERSION 1.5", arrLine[0]);
+            Assert.Contains("## Detector: PILATUS 100K, S/N 1-0001", arrLine);
+            Assert.Contains("## Measurement Date: 2026-12-10T10:00:00.000", arrLine);
+            Assert.Contains("## PixelSize: 172e-6 m x 172e-6 m", arrLine);
+            Assert.Contains("## Silicon sensor, thickness 0.000320 m", arrLine);
+            Assert.Contains("## Count CutOff: 1048575", arrLine);
+        }
+
+        [Fact]
+        public void PilatusCbfHeaderFromFileAndNonCbfRejected()
+        {
+            string sCbf = TestFiles.WriteCbf(m_sDir, "h.cbf", PIX);
+            string sTif = TestFiles.WriteTif(m_sDir, "h.tif", PIX, "x");
+            string sErr = "x";
+
+            clsPilatusCbf cCbf = new clsPilatusCbf();
+            Assert.True(cCbf.SetHeaderData(sCbf, ref sErr));
+            Assert.Equal("", sErr);
+            Assert.Equal(4, cCbf.Width);
+            Assert.Equal(3, cCbf.Height);
+            Assert.Equal("\"signed 32-bit integer\"", cCbf.HeaderData.BinaryElementType);
+            Assert.True(new clsPilatusCbf().SetHeaderInfo(sCbf));
+
+            Assert.False(new clsPilatusCbf().SetHeaderInfo(sTif));
+            Assert.False(new clsPilatusCbf().SetHeaderData(sTif, ref sErr));
+            Assert.False(new clsPilatusCbf().SetHeaderData(Path.Combine(m_sDir, "none.cbf"), ref sErr));
+            Assert.NotEqual("", sErr);
+
+            clsPilatusCbfHeader cHead = new clsPilatusCbfHeader();
+            cHead.GetHeaderItem("X-Binary-Element-Byte-Order: BIG_ENDIAN");
+            cHead.GetHeaderItem("# N_excluded_pixels = 3");
+            Assert.Equal(1, cHead.ByteOrder);
+            Assert.Equal(3, cHead.N_excudedPixels);
+        }
+
+        private Dictionary<Tuple<int, int>, int> raxisPix(int iScale)
+        {
+            return new Dictionary<Tuple<int, int>, int>
+            {
+                { Tuple.Create(0, 0), 10 * iScale }, { Tuple.Create(1499, 0), 20 * iScale },
+                { Tuple.Create(3, 1499), 30000 * iScale }, { Tuple.Create(700, 2), 40000 * iScale }
+            };
+        }
+
+        [Fact]
+        public void RaxisReadsHeaderAndOverflowPixels()
+        {
+            string sFile = TestFiles.WriteRaxis(m_sDir, "a.osc", raxisPix(1));
+            clsRaxisImg cRaxis = new clsRaxisImg();
+
+            Assert.True(cRaxis.SetImageFile(sFile), cRaxis.ErrMsg);
+
+            Assert.Equal(1500, cRaxis.Width);
+            Assert.Equal(10, cRaxis.getImgData(0, 0));
+            Assert.Equal(20, cRaxis.getImgData(1499, 0));
+            Assert.Equal(30000, cRaxis.getImgData(3, 1499));
+            Assert.Equal(40000, cRaxis.getImgData(700, 2));
+            Assert.Equal(40000, cRaxis.DataMax);
+            Assert.Equal(10, cRaxis.DataMin);
+            Assert.Equal(new[] { "## Device: R-AXIS4", "## Version: IV++", "## Measurement Date: 2026-12-10", "## Measurer: tester", "## Target: Cu" },
+                getHeader(cRaxis, emDataImage.Raxis4));
+
+            clsRaxisImgHeader cHead = new clsRaxisImgHeader();
+            cHead.SetHeaderData(File.ReadAllBytes(sFile), 0);
+            Assert.Equal("tester              ", cHead.Measurer);
+            clsRaxisImg cOnlyHead = new clsRaxisImg();
+            Assert.True(cOnlyHead.SetHeaderInfo(sFile));
+            Assert.True(cOnlyHead.isNullDataArr());
+
+            clsRaxisImg cBad = new clsRaxisImg();
+            Assert.False(cBad.SetImageFile(TestFiles.WriteRaxis(m_sDir, "b.osc", new Dictionary<Tuple<int, int>, int>(), 100)));
+            Assert.NotEqual("", cBad.ErrMsg);
+        }
+
+        [Fact]
+        public void SumAndAverageOfEachKind()
+        {
+            int[,] arrDouble = new int[4, 3];
+            for (int x = 0; x < 4; x++) { for (int y = 0; y < 3; y++) { arrDouble[x, y] = PIX[x, y] * 2; } }
+
+            clsPilatusTif cTif = new clsPilatusTif();
+            foreach (string sName in new[] { "1.tif", "2.tif" })
+            {
+                clsPilatusTif cOne = new clsPilatusTif();
+                Assert.True(cOne.SetImageFile(TestFiles.WriteTif(m_sDir, sName, PIX, "d")));
+                Assert.True(cTif.SumImgData(cOne));
+            }
+            assertPixels(cTif, arrDouble);
+            Assert.Equal(2, cTif.FileCount);
+            cTif.AveImgData(2);
+            assertPixels(cTif, PIX);
+            Assert.Equal(100000, cTif.DataMax);
+
+            clsPilatusCbf cCbf = new clsPilatusCbf();
+            foreach (string sName in new[] { "1.cbf", "2.cbf" })
+            {
+                clsPilatusCbf cOne = new clsPilatusCbf();
+                Assert.True(cOne.SetImageFile(TestFiles.WriteCbf(m_sDir, sName, PIX)));
+                Assert.True(cCbf.SumImgData(cOne));
+            }
+            assertPixels(cCbf, arrDouble);
+            Assert.Equal(2, cCbf.FileCount);
+            Assert.Equal(200000, cCbf.DataMax);
+
+            clsRaxisImg cRaxis = new clsRaxisImg();
+            clsRaxisImg cRaxisOne = new clsRaxisImg();
+            Assert.True(cRaxisOne.SetImageFile(TestFiles.WriteRaxis(m_sDir, "1.osc", raxisPix(1))));
+            Assert.True(cRaxis.SumImgData(cRaxisOne));
+            Assert.True(cRaxis.SumImgData(cRaxisOne));
+            Assert.Equal(80000, cRaxis.getImgData(700, 2));
+            Assert.Equal(60000, cRaxis.getImgData(3, 1499));
+
+            clsImgData cAdd = cCbf.Clone();
+            Assert.True(cAdd.addImgData(cTif));
+            assertPixels(cAdd, PIX, 3);
+            Assert.Equal(4, cAdd.FileCount);
+            Assert.True(cAdd.aveImgData(cTif));
+            assertPixels(cAdd, PIX, 2);
+            Assert.Equal(200000, cAdd.DataMax);
+            Assert.Equal(4, cAdd.DataMin);
+            assertPixels(cCbf, arrDouble);
+        }
+
+        [Fact]
+        public void AdjustStdDataSubtractsDarkAndDivides()
+        {
+            clsPilatusCbf cImg = new clsPilatusCbf();
+            Assert.True(cImg.SetImageFile(TestFiles.WriteCbf(m_sDir, "i.cbf", PIX)));
+            clsImgData cDark = cImg.Clone();
+            Assert.True(cDark.addImgData(cImg));
+            for (int x = 0; x < 4; x++) { for (int y = 0; y < 3; y++) { cDark.setImgData(x, y, 2 * (x + y)); } }
+
+            Assert.True(cImg.adjustStdData(cDark, 4));
+
+            for (int x = 0; x < 4; x++)
+            {
+                for (int y = 0; y < 3; y++) { Assert.Equal((PIX[x, y] - (x + y)) / 4.0, cImg.getImgData(x, y)); }
+            }
+            Assert.True(cImg.adjustStdData(null, 0.5));
+            Assert.Equal((PIX[1, 0] - 1) / 2.0, cImg.getImgData(1, 0));
+        }
+    }
+}
