@@ -493,7 +493,7 @@ namespace clsImgAggrPrj
                 if (!SetImgData(byData, emType))
                 {
                     bRet = false;
-                    sErr = sErr + errWork + "\r\n";
+                    sErr = sErr + ErrMsg + "\r\n";
                 }
                 else
                 {
@@ -503,7 +503,7 @@ namespace clsImgAggrPrj
             }
             catch (Exception e)
             {
-                ErrMsg = e.Message;
+                sErr = e.Message;
                 ErrTrace = e.StackTrace;
                 bRet = false;
             }

@@ -114,6 +114,11 @@ namespace clsImgAggrPrj.Tests
             Assert.False(new clsPilatusCbf().SetHeaderData(sTif, ref sErr));
             Assert.False(new clsPilatusCbf().SetHeaderData(Path.Combine(m_sDir, "none.cbf"), ref sErr));
             Assert.NotEqual("", sErr);
+            clsPilatusCbf cBad = new clsPilatusCbf();
+            Assert.False(cBad.SetImageFile(sTif));
+            Assert.Contains("- ImageWidth", cBad.ErrMsg);
+            Assert.False(cBad.SetImageFile(Path.Combine(m_sDir, "none.cbf")));
+            Assert.Contains("none.cbf", cBad.ErrMsg);
 
             clsPilatusCbfHeader cHead = new clsPilatusCbfHeader();
             cHead.GetHeaderItem("X-Binary-Element-Byte-Order: BIG_ENDIAN");
