@@ -586,7 +586,7 @@ namespace clsImgAggrPrj
             Range = new List<clsRangeSpecification>(clsSource.Range);
             OutputFolder = clsSource.OutputFolder;
             // normalize            
-            Normalize = clsSource.Normalize;
+            Normalize = clsSource.Normalize.Clone();
             FacilityId = clsSource.FacilityId;
             Col0 = clsSource.Col0;
             Col1 = clsSource.Col1;
@@ -614,7 +614,7 @@ namespace clsImgAggrPrj
             AbsWWaterFile = clsSource.AbsWWaterFile;
             AbsGcGcFile = clsSource.AbsGcGcFile;
             OutputType = clsSource.OutputType;
-            Autorun = clsSource.Autorun;
+            Autorun = clsSource.Autorun.Clone();
         }
 
         /// <summary>
@@ -668,7 +668,7 @@ namespace clsImgAggrPrj
             clsNew.Air = Air.Clone();
             clsNew.Cell = Cell.Clone();
             clsNew.Background = Background.Clone();
-            clsNew.Normalize = Normalize;
+            clsNew.Normalize = Normalize.Clone();
             clsNew.DatAverageInputFolder = this.DatAverageInputFolder;
             clsNew.DatAverageOutputFolder = this.DatAverageOutputFolder;
             clsNew.Sub1OutputFolder = this.Sub1OutputFolder;
@@ -680,7 +680,7 @@ namespace clsImgAggrPrj
             clsNew.Sub3SampleCounterNo = this.Sub3SampleCounterNo;
             clsNew.AbsWWaterFile = this.AbsWWaterFile;
             clsNew.AbsGcGcFile = this.AbsGcGcFile;
-            clsNew.Autorun = this.Autorun;
+            clsNew.Autorun = this.Autorun.Clone();
             return clsNew;
         }
         object ICloneable.Clone()

@@ -181,7 +181,7 @@ namespace clsImgAggrPrj
             SetDetecTilts(dRadHorizontal, dRadVertical);
             double dPx = Math.Cos(dAngleRad);
             double dPy = Math.Sin(dAngleRad);
-            double dGamma = GetGammaWithTilts(dPx, dPy);
+            double dGamma = GetGammaWithTilts(dPx, dPy, dRadHorizontal, dRadVertical);
             double dBeta = Math.PI - dTwoTheta - dGamma;
 
             return dModRadius * Math.Sin(dBeta) / Math.Sin(dTwoTheta) * Math.Tan(dTwoTheta);
@@ -189,14 +189,15 @@ namespace clsImgAggrPrj
         private void SetDetecTilts(double dRadHorizontal, double dRadVertical)
         {
             m_stDetec.bUsed = true;
-            m_stDetec.dR[0] = dRadVertical;
-            m_stDetec.dR[1] = dRadHorizontal;
+            m_stDetec.dR[0] = double.IsNaN(dRadVertical) ? 0.0 : dRadVertical;
+            m_stDetec.dR[1] = double.IsNaN(dRadHorizontal) ? 0.0 : dRadHorizontal;
             m_stDetec.dR[2] = 0.0;
             UpdateDetectorStruct();
         }
 
         private double GetThetaWithTilts(double px, double py)
         {
+            SetDetecTilts(RadHorizontal, RadVertical);
             return GetPixelTheta(px, py);
         }
         private double GetGammaWithTilts(double px, double py)
@@ -256,7 +257,7 @@ namespace clsImgAggrPrj
             m_stDetec.dRho02 = dry * dSinKai + drx * drz * dActKai;
             m_stDetec.dRho10 = drz * dSinKai + drx * dry * dActKai;
             m_stDetec.dRho11 = dCosKai + dry * dry * dActKai;
-            m_stDetec.dRho12 = -dry * dSinKai + dry * drz * dActKai;
+            m_stDetec.dRho12 = -drx * dSinKai + dry * drz * dActKai;
             m_stDetec.dRho20 = -dry * dSinKai + drx * drz * dActKai;
             m_stDetec.dRho21 = drx * dSinKai + dry * drz * dActKai;
             m_stDetec.dRho22 = dCosKai + drz * drz * dActKai;

@@ -114,6 +114,7 @@ namespace clsImgAggrPrj
                 {
                     for (int iR = dg.Rows.Count - 1; iR >= 0; iR--)
                     {
+                        if (dg.Rows[iR].IsNewRow) { continue; }
                         dg.Rows.RemoveAt(iR);
                     }
                 }

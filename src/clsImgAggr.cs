@@ -109,6 +109,13 @@ namespace clsImgAggrPrj
         public clsImgAggr Clone()
         {
             clsImgAggr copy = (clsImgAggr)this.MemberwiseClone();
+            copy.ResultData = new clsResultData();
+            copy.ResultData.Center = ResultData.Center;
+            copy.ResultData.AddrangeAggrData(Enumerable.Range(0, ResultData.GetAggrCnt()).Select(i => (clsAggregateData)ResultData.GetAggrData(i)).ToArray());
+            if (MaskData != null)
+            {
+                copy.SetMaskData(MaskData);
+            }
             return copy;
         }
 

@@ -454,7 +454,7 @@ namespace clsImgAggrPrj
                     // 表示を設定（描画用）
                     //-------------------
                     #region 表示を設定
-                    if (i > 0)
+                    if (nParIdx > 0)
                     {
                         sPlotUsing += ", ";
                     }
@@ -709,8 +709,8 @@ namespace clsImgAggrPrj
             retIdx = 0;
             retErr = "";
 
-            int iMaxIdx = iCenterIdx - arrWidth[(arrWidth.Count - 1)].i;
-            int iMinIdx = arrWidth[0].i - iCenterIdx;
+            int iMaxIdx = Math.Abs(iCenterIdx - arrWidth[(arrWidth.Count - 1)].i);
+            int iMinIdx = Math.Abs(arrWidth[0].i - iCenterIdx);
             int iDiffRange = iMaxIdx;
             if (iMaxIdx > iMinIdx)
             {

@@ -99,6 +99,11 @@ namespace clsImgAggrPrj.Tests
             double dX = 0, dY = 0;
             m_cAggr.GetCircleCenter(ref dX, ref dY);
             Assert.Equal(new[] { 10.5, 9.25 }, new[] { dX, dY });
+            clsImgAggr cCopy = m_cAggr.Clone();
+            cCopy.SetCircleCenter(1, 2);
+            cCopy.MaskData[0][0] = 1;
+            m_cAggr.GetCircleCenter(ref dX, ref dY);
+            Assert.Equal(new[] { 10.5, 9.25, 0 }, new[] { dX, dY, m_cAggr.MaskData[0][0] });
             double dMax = 0, dMin = 0;
             m_cAggr.GetImgMaxMin(ref dMax, ref dMin);
             Assert.Equal(new[] { 1000.0, 100.0 }, new[] { dMax, dMin });

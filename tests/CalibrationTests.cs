@@ -72,6 +72,15 @@ namespace clsImgAggrPrj.Tests
                 Assert.Equal(1.0, stParam.Reliability);
                 arrParam.Add(stParam);
             }
+            stCalibrationParam stWave = new stCalibrationParam();
+            Assert.True(m_cRefine.getCalibrationCircle(0).RefineParameter(new stRefineCalibrationFlg { bWaveLength = true }, SIZE, SIZE, D[0], 0, 0, ref stWave));
+            Assert.Equal(new[] { DIST_MM, LAMBDA }, new[] { Math.Round(stWave.Distance, 1), Math.Round(stWave.WaveLength, 2) });
+
+            // a profile in ascending order peaks at i = 3
+            List<stImageInfo> arrUp = Enumerable.Range(-10, 21).Select(i => new stImageInfo { i = i, bEnabled = true, pPos = new Point(i, 0), dValue = 10 + 1000 * Math.Exp(-Math.Pow(i - 3, 2) / 8) }).ToList();
+            int iPeak = 0;
+            Assert.True(m_cRefine.getCenterValueInfo(arrUp, 13, ref iPeak));
+            Assert.Equal(13, iPeak);
 
             string sErr = "";
             stCalibrationParam stTotal = m_cRefine.RefineCalibrationParam(5, stFlg, arrParam.ToArray(), ref sErr);
@@ -99,21 +108,28 @@ namespace clsImgAggrPrj.Tests
             clsCalibrationCircle cCircle = m_cRefine.getCalibrationCircle(0);
             cCircle.CreateTheoryCircle(new stCalibrationParam(dWavelength: LAMBDA, dDistance: DIST_MM, pfCenter: TRUE_CENTER));
             Assert.InRange(cCircle.GetTheoryPoint(0).dDistance, 110, 111.5);
+            Assert.InRange(cCircle.DefRadius, 110, 111.5);
             Assert.True(m_cRefine.GetSubTotalTheorySurvey(true, cCircle, 0, SIZE, SIZE) < m_cRefine.GetSubTotalTheorySurvey(true, cCircle, 10, SIZE, SIZE));
             Assert.True(m_cRefine.GetSubTotalTheorySurvey(false, cCircle, 0, SIZE, SIZE) < m_cRefine.GetSubTotalTheorySurvey(false, cCircle, -10, SIZE, SIZE));
             Assert.True(m_cRefine.GetSubTotalTheorySurveyAll(0, 0, cCircle, SIZE, SIZE) < m_cRefine.GetSubTotalTheorySurveyAll(10, 10, cCircle, SIZE, SIZE));
 
             cCircle.RefineTiltsOne(SIZE, SIZE, 0, 0, ref dH, ref dV);
-            Assert.InRange(Math.Abs(dH) + Math.Abs(dV), 0, 5);
+            Assert.InRange(Math.Abs(dH) + Math.Abs(dV), 0, 0.5);
             Assert.Equal(new[] { dH, dV }, new[] { cCircle.Horizontal, cCircle.Vertical });
             Assert.True(cCircle.AdjustTiltsPoint(0, 0, 3, ref dH, ref dV));
             Assert.InRange(Math.Abs(dH) + Math.Abs(dV), 0, 1);
+            Assert.True(cCircle.AdjustTiltsPoint(1, 1, 7, ref dH, ref dV));
+            Assert.InRange(cCircle.GetSubtractFrontBackTilts(7, new clsFrontBackTilts(dH, dV, 0, 0))[0], 0, 0.1);
 
             double dWave = 0, dDist = 0;
             cCircle.SetTilts(0, 0);
+            clsCalibrationCircle cClone = cCircle.Clone();
+            Assert.Equal(0, cClone.Horizontal);
+            Assert.True(cClone.RefineWavelengthDistance(new stRefineCalibrationFlg { bDistance = true }, 0, 0, ref dWave, ref dDist));
             Assert.True(cCircle.RefineWavelengthDistance(new stRefineCalibrationFlg { bWaveLength = true }, 0, 0, ref dWave, ref dDist));
             Assert.Equal(LAMBDA, dWave, 2);
             Assert.Equal(DIST_MM, dDist, 6);
+            Assert.InRange(cCircle.DefRadius, 110, 111.5);
 
             Assert.InRange(cCircle.GetCirclePosDispersion(TRUE_CENTER), 0, 1);
             Assert.True(cCircle.GetCirclePosDispersion(START_CENTER) > cCircle.GetCirclePosDispersion(TRUE_CENTER));
@@ -135,6 +151,10 @@ namespace clsImgAggrPrj.Tests
             Assert.False(cTilts.GetHorizontal(9, ref dOut));
 
             clsCalibrationTotal cTotal = m_cRefine.CALI_TOTAL;
+            clsCalibrationCircle[] arrCircle = { m_cRefine.getCalibrationCircle(0), m_cRefine.getCalibrationCircle(1) };
+            cTotal.SetCircleParamAll(TRUE_CENTER, LAMBDA, DIST_MM, 0, 0, ref arrCircle);
+            double dH = 0, dV = 0;
+            Assert.True(cTotal.AdjustTiltsPoints(4, arrCircle, 2, -3, ref dH, ref dV));
             Assert.Equal(0, cTotal.CheckTiltsAdd(new double[] { 5, 1, 2, 3, 4, 6, 7, 8, 9 }, 5));
             Assert.Equal(1, cTotal.CheckTiltsAdd(new double[] { 1, 1, 2, 5, 5, 5, 7, 8, 9 }, 5));
             Assert.Equal(2, cTotal.CheckTiltsAdd(new double[] { 1, 5, 2, 3, 5, 6, 7, 5, 9 }, 5));

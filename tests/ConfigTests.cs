@@ -64,6 +64,14 @@ namespace clsImgAggrPrj.Tests
 
             cLoad.setConfCali();
             Assert.Equal(250.5, cLoad.CONFIG_INFO.Distance);
+
+            foreach (clsConfig cCopy in new[] { cLoad.CONFIG_INFO.Clone(), new clsConfig(cLoad.CONFIG_INFO) })
+            {
+                cCopy.Normalize.Multiplier = 7.5;
+                cCopy.Autorun.Mode = 2;
+                cCopy.Autorun.OutputFolder = "other";
+                Assert.Equal(new object[] { 1.0, 0, "" }, new object[] { cLoad.CONFIG_INFO.Normalize.Multiplier, cLoad.CONFIG_INFO.Autorun.Mode, cLoad.CONFIG_INFO.Autorun.OutputFolder });
+            }
         }
 
         [Fact]
@@ -114,6 +122,8 @@ namespace clsImgAggrPrj.Tests
             Assert.True(cConf.checkDetectorTypeCustom("0199"));
             Assert.Equal(1, cConf.getDetectorTypeIdx("01", 487, 195));
             Assert.Equal(new[] { "tif", "cbf" }, cConf.getImageExtension("Pilatus", emFileTypeSearch.Name));
+            cConf.DETECTOR_INFO.FileType[0].ImgExtension = "";
+            Assert.Empty(cConf.getImageExtension("Pilatus", emFileTypeSearch.Name));
             Assert.Equal(emOutputType.d_nm, cConf.getOutputTypeToString("d [nm]"));
             Assert.Equal(emOutputType.None, cConf.getOutputTypeToString("x"));
             Assert.Equal("2Theta [degree]", cConf.getOutputType(emOutputType.TwoTheta));

@@ -38,6 +38,12 @@ namespace clsImgAggrPrj.Tests
             double dRight = clsSettingUtil.getDistance2Point(cTilt.Center, cTilt.GetPointToAngle(dTheta, 0));
             double dLeft = clsSettingUtil.getDistance2Point(cTilt.Center, cTilt.GetPointToAngle(dTheta, 180));
             Assert.True((dRight - dBragg) * (dLeft - dBragg) < 0, dRight + " " + dLeft);
+            Assert.NotEqual(DIST / PIX, cFlat.GetRadiusToTilts(2 * dTheta, DIST / PIX, 90, 0, clsSettingUtil.getRadianFromDegree(5)), 3);
+
+            // no tilts given, and no ring computed before the distance
+            clsSlopeCoordinate cNoTilt = new clsSlopeCoordinate(new PointF(500, 400), DIST, PIX, PIX, 1.0);
+            Assert.Equal(DIST, cNoTilt.GetDistanceToPoint(0, new PointF(500 + (float)dBragg, 400)), 3);
+            Assert.Equal(dBragg, clsSettingUtil.getDistance2Point(cNoTilt.Center, cNoTilt.GetPointToAngle(dTheta, 90)), 2);
 
             Point[] arrRing = null;
             clsSlopeCoordinate cEdge = new clsSlopeCoordinate(new PointF(5, 50), DIST, PIX, PIX, 1.0, 0, 0);

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -38,6 +39,13 @@ namespace clsImgAggrPrj.Tests
             Assert.Equal(-4, arrPeak[1].stPeak.i);
             Assert.False(arrPeak[2].bExist);
             Assert.Empty(Directory.GetFiles(".", "dat_30_*").Concat(Directory.GetFiles(".", "sav_30*")));
+
+            // the first profile left out: the plot line still lists its items once each
+            List<string> arrCmd = new List<string>();
+            string[] arrParam = null;
+            stGnuFitDefInfo[] arrDef = { new stGnuFitDefInfo { bEnabled = false }, new stGnuFitDefInfo { bEnabled = true, iMaxIdx = 5 } };
+            cRefine.getGnuCommand(arrDef, new[] { "a.txt", "b.txt" }, "sav.txt", "", true, ref arrCmd, ref arrParam);
+            Assert.DoesNotContain(", ,", arrCmd.Single(s => s.StartsWith("plot ")));
         }
     }
 }

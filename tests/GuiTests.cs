@@ -18,6 +18,9 @@ namespace clsImgAggrPrj.Tests
             Assert.Equal(new object[] { "x", "y" }, col.Items.Cast<object>());
             Assert.Equal("Kind", col.HeaderText);
             Assert.Equal(2, dgv.Columns.Count);
+            dgv.Rows.Add("1", "x");
+            clsGuiUtil.dgv_Clear(dgv);
+            Assert.True(dgv.Rows.Cast<DataGridViewRow>().Single().IsNewRow);
 
             TextBox txt = new TextBox();
             clsGuiUtil.control_Enter(txt, null);

@@ -50,6 +50,11 @@ namespace clsImgAggrPrj.Tests
             Assert.True(cHead.SetHeaderInfo(sFile));
             Assert.Equal(3, cHead.Height);
             Assert.True(cHead.isNullDataArr());
+
+            // the IFD behind 40000 bytes
+            clsPilatusTif cFar = new clsPilatusTif();
+            Assert.True(cFar.SetImageFile(TestFiles.WriteTif(m_sDir, "far.tif", PIX, "# far\r\n", 40000)), cFar.ErrMsg);
+            assertPixels(cFar, PIX);
         }
 
         [Fact]

@@ -17,13 +17,13 @@ namespace clsImgAggrPrj.Tests
             return sDir;
         }
 
-        /// <summary>Pilatus TIFF: 32-bit signed pixels (row by row), with an ImageDescription.</summary>
-        public static string WriteTif(string sDir, string sName, int[,] arrPix, string sDescription)
+        /// <summary>Pilatus TIFF: 32-bit signed pixels (row by row), with an ImageDescription; iGap bytes before the IFD.</summary>
+        public static string WriteTif(string sDir, string sName, int[,] arrPix, string sDescription, int iGap = 0)
         {
             int iWidth = arrPix.GetLength(0);
             int iHeight = arrPix.GetLength(1);
             byte[] byDesc = Encoding.ASCII.GetBytes(sDescription);
-            int iDescPos = 200;
+            int iDescPos = 200 + iGap;
             int iOffset = iDescPos + byDesc.Length;
             ushort[,] arrEntry = { { 256, 4 }, { 257, 4 }, { 258, 3 }, { 259, 3 }, { 262, 3 }, { 270, 2 }, { 273, 4 }, { 278, 4 }, { 279, 4 }, { 339, 3 } };
             int[] arrValue = { iWidth, iHeight, 32, 1, 1, iDescPos, iOffset, iHeight, iWidth * iHeight * 4, 2 };
@@ -32,7 +32,8 @@ namespace clsImgAggrPrj.Tests
             BinaryWriter bw = new BinaryWriter(ms);
             bw.Write(Encoding.ASCII.GetBytes("II"));
             bw.Write((short)42);
-            bw.Write(8);
+            bw.Write(8 + iGap);
+            bw.Write(new byte[iGap]);
             bw.Write((short)arrValue.Length);
             for (int i = 0; i < arrValue.Length; i++)
             {

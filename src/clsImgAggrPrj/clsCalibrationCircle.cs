@@ -128,7 +128,7 @@ namespace clsImgAggrPrj
 
         public clsCalibrationCircle Clone()
         {
-            clsCalibrationCircle ret = new clsCalibrationCircle(this.m_pfCenter, this.Wavelength, this.Distance, this.m_dPxWidth, this.m_dPxHeight, this.m_dD, this.m_arrSurvey.Length, ImgWidth, ImgHeight);
+            clsCalibrationCircle ret = new clsCalibrationCircle(this);
             Array.Copy(this.m_arrSurvey, ret.m_arrSurvey, this.m_arrSurvey.Length);
             Array.Copy(this.m_arrTheory, ret.m_arrTheory, this.m_arrTheory.Length);
             return ret;
@@ -142,7 +142,7 @@ namespace clsImgAggrPrj
         public void SetDefRadius()
         {
             double tan = Distance * Math.Tan(TwoTheta);
-            DefRadius = tan * PxDist;
+            DefRadius = tan / PxDist;
         }
 
         public stCalibrationPoint GetSurveyPoint(int index)
@@ -592,7 +592,7 @@ namespace clsImgAggrPrj
                 this.SetTilts(dHorizontal, dVertical);
                 if (RefineRadius(ref dRadius))
                 {
-                    DefRadius = dRadius;
+                    DefRadius = dRadius / PxDist;
                     if (stRefineFlg.bWaveLength)
                     {
                         retWavelength = RefineWavelength(this.Wavelength, this.Distance, dRadius);
@@ -688,7 +688,7 @@ namespace clsImgAggrPrj
                             if (refineFlg.bWaveLength)
                             {
                                 retParam.WaveLength = RefineWavelength(this.Wavelength, this.Distance, dRadius);
-                                retParam.Distance = lAveL;
+                                retParam.Distance = lAveL * this.PxDist / Math.Pow(10, 7);
                             }
                             else if (refineFlg.bDistance)
                             {
@@ -870,6 +870,11 @@ namespace clsImgAggrPrj
 
             while (bLoop)
             {
+                for (int j = 0; j < dSubs.Length; j++)
+                {
+                    dHAry[j] = dHori;
+                    dVAry[j] = dVert;
+                }
                 dHAry[3] = dHAry[3] + delta;
                 dHAry[4] = dHAry[4] + delta;
                 dHAry[5] = dHAry[5] + delta;
@@ -1028,6 +1033,11 @@ namespace clsImgAggrPrj
 
                 while (bLoop)
                 {
+                    for (int j = 0; j < dSubs.Length; j++)
+                    {
+                        dHAry[j] = dHori;
+                        dVAry[j] = dVert;
+                    }
                     dHAry[3] = dHAry[3] + delta;
                     dHAry[4] = dHAry[4] + delta;
                     dHAry[5] = dHAry[5] + delta;

@@ -697,8 +697,8 @@ namespace clsImgAggrPrj
                 s = iVersion.ToString();
                 Version = s;
 
-                by = new byte[] { byArr[4], byArr[5] };
-                iOffset = BitConverter.ToInt16(by, 0);
+                by = new byte[] { byArr[4], byArr[5], byArr[6], byArr[7] };
+                iOffset = BitConverter.ToUInt32(by, 0);
                 by = new byte[] { byArr[iOffset],byArr[iOffset+ 1]};
                 iIFEntry = BitConverter.ToInt16(by, 0);
 

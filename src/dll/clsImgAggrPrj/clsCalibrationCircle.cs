@@ -379,6 +379,7 @@ namespace clsImgAggrPrj
 			clsFrontBackTilts tiltInfo = new clsFrontBackTilts(dInHorizontal, dInVertical, dAddHori, dAddVert);
 			while (bDo)
 			{
+				arrSubRange.Clear();
 				for (int i = 0; i < cCircles.Length; i++)
 				{
 					double[] arrSubBox = new double[9] { -1, -1, -1, -1, -1, -1, -1, -1, -1};

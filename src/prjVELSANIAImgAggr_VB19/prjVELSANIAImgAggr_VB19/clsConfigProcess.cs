@@ -269,7 +269,7 @@ namespace clsImgAggrPrj
             if (ftype != null)
             {
                 string extension = ftype.ImgExtension;
-                files = new List<String>(getImgExtension(extension));
+                files = new List<String>(getImgExtension(extension) ?? new string[0]);
             }
             return files.ToArray();
         }
