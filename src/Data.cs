@@ -181,7 +181,7 @@ namespace clsImgAggrPrj
             SetDetecTilts(dRadHorizontal, dRadVertical);
             double dPx = Math.Cos(dAngleRad);
             double dPy = Math.Sin(dAngleRad);
-            double dGamma = GetGammaWithTilts(dPx, dPy, dRadHorizontal, dRadVertical);
+            double dGamma = GetPixelGamma(dPx, dPy);
             double dBeta = Math.PI - dTwoTheta - dGamma;
 
             return dModRadius * Math.Sin(dBeta) / Math.Sin(dTwoTheta) * Math.Tan(dTwoTheta);

@@ -129,8 +129,6 @@ namespace clsImgAggrPrj
         public clsCalibrationCircle Clone()
         {
             clsCalibrationCircle ret = new clsCalibrationCircle(this);
-            Array.Copy(this.m_arrSurvey, ret.m_arrSurvey, this.m_arrSurvey.Length);
-            Array.Copy(this.m_arrTheory, ret.m_arrTheory, this.m_arrTheory.Length);
             return ret;
         }
 
