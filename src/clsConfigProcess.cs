@@ -105,17 +105,6 @@ namespace clsImgAggrPrj
         public string[,] COUNTERFILE_SPLIT_CHAR = { { "TAB", "\t" }, { "Comma", "," } };
 
         /// <summary>
-        /// スペル修正クラス
-        /// </summary>
-        private struct stSpellFix
-        {
-            public string sFileName;
-            public bool bTag;
-            public string sFix;
-            public string sMiss;
-        }
-
-        /// <summary>
         /// スペル修正情報
         /// </summary>
         private stSpellFix[] CONFIG_SPELLFIX = {
