@@ -79,7 +79,7 @@ namespace clsImgAggrPrj
             m_stDetec.dP = new double[3];
             m_stDetec.dP[0] = Center.X;
             m_stDetec.dP[1] = Center.Y;
-            m_stDetec.dP[2] = Distance / (PxDist * PxPitch);
+            m_stDetec.dP[2] = PixDistance;
         }
 
         public clsSlopeCoordinate(clsSlopeCoordinate src)
@@ -96,7 +96,7 @@ namespace clsImgAggrPrj
             m_stDetec.dP = new double[3];
             m_stDetec.dP[0] = Center.X;
             m_stDetec.dP[1] = Center.Y;
-            m_stDetec.dP[2] = Distance / (PxDist * PxPitch);
+            m_stDetec.dP[2] = PixDistance;
         }
 
         ~clsSlopeCoordinate()
@@ -131,19 +131,17 @@ namespace clsImgAggrPrj
 
         public PointF GetPointToAngle(double dTheta, double dAngle)
         {
-            double dThetaRad = 2.0 * dTheta;
+            double dTwoThetaRad = 2.0 * dTheta;
             double dAngleRad = clsSettingUtil.getRadianFromDegree(dAngle);
 
             double dPx = Math.Cos(dAngleRad);
             double dPy = Math.Sin(dAngleRad);
             double dGamma = GetGammaWithTilts(dPx, dPy);
-            double dBeta = Math.PI - dThetaRad - dGamma;
+            double dBeta = Math.PI - dTwoThetaRad - dGamma;
 
-            double dModRadius = Distance / (PxDist * PxPitch);
-
-            var dwAP = dModRadius * Math.Sin(dThetaRad) / Math.Sin(dBeta);
-            var px = Center.X + dwAP * Math.Cos(dAngleRad);
-            var py = Center.Y + dwAP * Math.Sin(dAngleRad);
+            var dRadiusPx = PixDistance * Math.Sin(dTwoThetaRad) / Math.Sin(dBeta);
+            var px = Center.X + dRadiusPx * Math.Cos(dAngleRad);
+            var py = Center.Y + dRadiusPx * Math.Sin(dAngleRad);
 
             return new PointF((float)px, (float)py);
         }
@@ -151,28 +149,27 @@ namespace clsImgAggrPrj
         public PointF GetCenterToConvPoint(double dTheta, double dAngle, PointF pfAft)
         {
             PointF retPt = new PointF();
-            double dThetaRad = 2.0 * dTheta;
+            double dTwoThetaRad = 2.0 * dTheta;
             double dAngleRad = clsSettingUtil.getRadianFromDegree(dAngle);
 
             double dPx = Math.Cos(dAngleRad);
             double dPy = Math.Sin(dAngleRad);
             double dGamma = GetGammaWithTilts(dPx, dPy);
-            double dBeta = Math.PI - dThetaRad - dGamma;
-            double dModRadius = Distance / (PxDist * PxPitch);
+            double dBeta = Math.PI - dTwoThetaRad - dGamma;
 
-            double dwAP = dModRadius * Math.Sin(dThetaRad) / Math.Sin(dBeta);
-            retPt.X = pfAft.X - (float)(dwAP * Math.Cos(dAngleRad));
-            retPt.Y = pfAft.Y - (float)(dwAP * Math.Sin(dAngleRad));
+            double dRadiusPx = PixDistance * Math.Sin(dTwoThetaRad) / Math.Sin(dBeta);
+            retPt.X = pfAft.X - (float)(dRadiusPx * Math.Cos(dAngleRad));
+            retPt.Y = pfAft.Y - (float)(dRadiusPx * Math.Sin(dAngleRad));
 
             return retPt;
         }
 
-        public double GetDistanceToPoint(double dAngle, System.Drawing.PointF pfPos)
+        public double GetDistanceToPoint(double dAngle, PointF pfPos)
         {
             double dD = clsSettingUtil.getDistance2Point(Center, pfPos);
             double dTheta = GetThetaWithTilts(pfPos.X, pfPos.Y);
-            double dThetaRad = 2.0 * dTheta;
-            return dD / Math.Tan(dThetaRad) * (PxDist * PxPitch);
+            double dTwoThetaRad = 2.0 * dTheta;
+            return dD / Math.Tan(dTwoThetaRad) * (PxDist * PxPitch);
         }
 
         public double GetRadiusToTilts(double dTwoTheta, double dModRadius, double dAngle, double dRadHorizontal, double dRadVertical)
@@ -232,8 +229,8 @@ namespace clsImgAggrPrj
             m_stDetec.dInv20 = 0.0;
             m_stDetec.dInv21 = 0.0;
             m_stDetec.dInv22 = 0.0;
-            double dKai = Math.Sqrt(Math.Pow(drx, 2) + Math.Pow(dry, 2) + Math.Pow(drz, 2));
-            if (dKai == 0.0)
+            double dChi = Math.Sqrt(Math.Pow(drx, 2) + Math.Pow(dry, 2) + Math.Pow(drz, 2));
+            if (dChi == 0.0)
             {
                 m_stDetec.dRho00 = 1.0;
                 m_stDetec.dRho01 = 0.0;
@@ -246,32 +243,32 @@ namespace clsImgAggrPrj
                 m_stDetec.dRho22 = 1.0;
                 return;
             }
-            drx /= dKai;
-            dry /= dKai;
-            drz /= dKai;
-            double dCosKai = Math.Cos(dKai);
-            double dSinKai = Math.Sin(dKai);
-            double dActKai = 1.0 - dCosKai;
-            m_stDetec.dRho00 = dCosKai + drx * drx * dActKai;
-            m_stDetec.dRho01 = drx * dry * dActKai - drz * dSinKai;
-            m_stDetec.dRho02 = dry * dSinKai + drx * drz * dActKai;
-            m_stDetec.dRho10 = drz * dSinKai + drx * dry * dActKai;
-            m_stDetec.dRho11 = dCosKai + dry * dry * dActKai;
-            m_stDetec.dRho12 = -drx * dSinKai + dry * drz * dActKai;
-            m_stDetec.dRho20 = -dry * dSinKai + drx * drz * dActKai;
-            m_stDetec.dRho21 = drx * dSinKai + dry * drz * dActKai;
-            m_stDetec.dRho22 = dCosKai + drz * drz * dActKai;
-            double dSiki1 = m_stDetec.dRho00 * m_stDetec.dRho11 * m_stDetec.dRho22;
-            double dSiki2 = m_stDetec.dRho10 * m_stDetec.dRho21 * m_stDetec.dRho02;
-            double dSiki3 = m_stDetec.dRho20 * m_stDetec.dRho01 * m_stDetec.dRho12;
-            double dSiki4 = m_stDetec.dRho00 * m_stDetec.dRho21 * m_stDetec.dRho12;
-            double dSiki5 = m_stDetec.dRho20 * m_stDetec.dRho11 * m_stDetec.dRho02;
-            double dSiki6 = m_stDetec.dRho10 * m_stDetec.dRho01 * m_stDetec.dRho22;
-            double dSiki = dSiki1 + dSiki2 + dSiki3 - (dSiki4 + dSiki5 + dSiki6);
-            if (dSiki != 0.0)
+            drx /= dChi;
+            dry /= dChi;
+            drz /= dChi;
+            double dCosChi = Math.Cos(dChi);
+            double dSinChi = Math.Sin(dChi);
+            double dOneMinusCosChi = 1.0 - dCosChi;
+            m_stDetec.dRho00 = dCosChi + drx * drx * dOneMinusCosChi;
+            m_stDetec.dRho01 = drx * dry * dOneMinusCosChi - drz * dSinChi;
+            m_stDetec.dRho02 = dry * dSinChi + drx * drz * dOneMinusCosChi;
+            m_stDetec.dRho10 = drz * dSinChi + drx * dry * dOneMinusCosChi;
+            m_stDetec.dRho11 = dCosChi + dry * dry * dOneMinusCosChi;
+            m_stDetec.dRho12 = -drx * dSinChi + dry * drz * dOneMinusCosChi;
+            m_stDetec.dRho20 = -dry * dSinChi + drx * drz * dOneMinusCosChi;
+            m_stDetec.dRho21 = drx * dSinChi + dry * drz * dOneMinusCosChi;
+            m_stDetec.dRho22 = dCosChi + drz * drz * dOneMinusCosChi;
+            double dDetTerm1 = m_stDetec.dRho00 * m_stDetec.dRho11 * m_stDetec.dRho22;
+            double dDetTerm2 = m_stDetec.dRho10 * m_stDetec.dRho21 * m_stDetec.dRho02;
+            double dDetTerm3 = m_stDetec.dRho20 * m_stDetec.dRho01 * m_stDetec.dRho12;
+            double dDetTerm4 = m_stDetec.dRho00 * m_stDetec.dRho21 * m_stDetec.dRho12;
+            double dDetTerm5 = m_stDetec.dRho20 * m_stDetec.dRho11 * m_stDetec.dRho02;
+            double dDetTerm6 = m_stDetec.dRho10 * m_stDetec.dRho01 * m_stDetec.dRho22;
+            double dDet = dDetTerm1 + dDetTerm2 + dDetTerm3 - (dDetTerm4 + dDetTerm5 + dDetTerm6);
+            if (dDet != 0.0)
             {
                 m_stDetec.bInverse = true;
-                m_stDetec.dInvDatA = 1.0 / dSiki;
+                m_stDetec.dInvDatA = 1.0 / dDet;
                 m_stDetec.dInv00 = m_stDetec.dRho11 * m_stDetec.dRho22 - m_stDetec.dRho12 * m_stDetec.dRho21;
                 m_stDetec.dInv01 = m_stDetec.dRho02 * m_stDetec.dRho21 - m_stDetec.dRho01 * m_stDetec.dRho22;
                 m_stDetec.dInv02 = m_stDetec.dRho01 * m_stDetec.dRho12 - m_stDetec.dRho02 * m_stDetec.dRho11;
@@ -286,41 +283,41 @@ namespace clsImgAggrPrj
 
         double GetPixelGamma(double px, double py)
         {
-            double[] saCenter = new double[3];
-            double[] saCenterAfter = { 0.0, 0.0, 1.0 };
+            double[] arrVector = new double[3];
+            double[] arrAxis = { 0.0, 0.0, 1.0 };
             double dArc;
 
-            // x, y ピクセル → x, y, z 請求範囲（正規化なし）
+            // x, y ピクセル → x, y, z 座標（正規化なし）
 
-            ConvPixel3XYZ(px, py, ref saCenter);
+            ConvDirectionToXYZ(px, py, ref arrVector);
 
-            double[] saCropCenter = new double[3];
-            NormalizeVector(saCenter, ref saCropCenter);
+            double[] arrUnit = new double[3];
+            NormalizeVector(arrVector, ref arrUnit);
 
-            double dIsect = saCenterAfter[0] * saCropCenter[0] + saCenterAfter[1] * saCropCenter[1] + ((saCenterAfter[2]) * (saCropCenter[2]));
-            dArc = Math.Acos(dIsect);
+            double dCos = arrAxis[0] * arrUnit[0] + arrAxis[1] * arrUnit[1] + ((arrAxis[2]) * (arrUnit[2]));
+            dArc = Math.Acos(dCos);
             return ((Math.PI) - dArc);
         }
 
         double GetPixelTheta(double px, double py)
         {
-            double[] saCenter = new double[3];
-            double[] saCenterAfter = { 0.0, 0.0, 1.0 };
+            double[] arrVector = new double[3];
+            double[] arrAxis = { 0.0, 0.0, 1.0 };
             double dArc;
 
-            // x, y ピクセル → x, y, z 請求範囲（正規化なし）
-            ConvPixel2XYZ(px, py, ref saCenter);
+            // x, y ピクセル → x, y, z 座標（正規化なし）
+            ConvPixelToXYZ(px, py, ref arrVector);
 
-            double[] saCropCenter = new double[3];
-            // 請求範囲ベクトルを正規化
-            NormalizeVector(saCenter, ref saCropCenter);
+            double[] arrUnit = new double[3];
+            // 座標ベクトルを正規化
+            NormalizeVector(arrVector, ref arrUnit);
 
-            double dIsect = saCenterAfter[0] * saCropCenter[0] + saCenterAfter[1] * saCropCenter[1] + ((saCenterAfter[2]) * (saCropCenter[2]));
-            dArc = Math.Acos(dIsect);
+            double dCos = arrAxis[0] * arrUnit[0] + arrAxis[1] * arrUnit[1] + ((arrAxis[2]) * (arrUnit[2]));
+            dArc = Math.Acos(dCos);
             return dArc / 2.0;
         }
 
-        void ConvPixel3XYZ(double px, double py, ref double[] retArr)
+        void ConvDirectionToXYZ(double px, double py, ref double[] retArr)
         {
             double wkX = px;
             double wkY = py;
@@ -328,10 +325,10 @@ namespace clsImgAggrPrj
             double zfY;
             double zfZ;
 
-            double[] saCenter = { 0, 0, 0 };
-            zfX = m_stDetec.dRho00 * (wkX) + m_stDetec.dRho01 * (wkY) + m_stDetec.dRho02 * (saCenter[2]);
-            zfY = m_stDetec.dRho10 * (wkX) + m_stDetec.dRho11 * (wkY) + m_stDetec.dRho12 * (saCenter[2]);
-            zfZ = m_stDetec.dRho20 * (wkX) + m_stDetec.dRho21 * (wkY) + m_stDetec.dRho22 * (saCenter[2]);
+            double[] arrPlanePos = { 0, 0, 0 };
+            zfX = m_stDetec.dRho00 * (wkX) + m_stDetec.dRho01 * (wkY) + m_stDetec.dRho02 * (arrPlanePos[2]);
+            zfY = m_stDetec.dRho10 * (wkX) + m_stDetec.dRho11 * (wkY) + m_stDetec.dRho12 * (arrPlanePos[2]);
+            zfZ = m_stDetec.dRho20 * (wkX) + m_stDetec.dRho21 * (wkY) + m_stDetec.dRho22 * (arrPlanePos[2]);
 
             retArr[0] = zfX;
             retArr[1] = zfY;
@@ -339,7 +336,7 @@ namespace clsImgAggrPrj
         }
 
 
-        void ConvPixel2XYZ(double px, double py, ref double[] retArr)
+        void ConvPixelToXYZ(double px, double py, ref double[] retArr)
         {
             double wkX = px - m_stDetec.dP[0];
             double wkY = py - m_stDetec.dP[1];
@@ -347,10 +344,10 @@ namespace clsImgAggrPrj
             double zfY;
             double zfZ;
 
-            double[] saCenter = { 0, 0, 0 };
-            zfX = m_stDetec.dRho00 * (wkX) + m_stDetec.dRho01 * (wkY) + m_stDetec.dRho02 * (saCenter[2]);
-            zfY = m_stDetec.dRho10 * (wkX) + m_stDetec.dRho11 * (wkY) + m_stDetec.dRho12 * (saCenter[2]);
-            zfZ = m_stDetec.dRho20 * (wkX) + m_stDetec.dRho21 * (wkY) + m_stDetec.dRho22 * (saCenter[2]);
+            double[] arrPlanePos = { 0, 0, 0 };
+            zfX = m_stDetec.dRho00 * (wkX) + m_stDetec.dRho01 * (wkY) + m_stDetec.dRho02 * (arrPlanePos[2]);
+            zfY = m_stDetec.dRho10 * (wkX) + m_stDetec.dRho11 * (wkY) + m_stDetec.dRho12 * (arrPlanePos[2]);
+            zfZ = m_stDetec.dRho20 * (wkX) + m_stDetec.dRho21 * (wkY) + m_stDetec.dRho22 * (arrPlanePos[2]);
             zfZ = zfZ + m_stDetec.dP[2];
 
             retArr[0] = zfX;
@@ -378,7 +375,7 @@ namespace clsImgAggrPrj
             return ret;
         }
 
-    };
+    }
 
 
 }
