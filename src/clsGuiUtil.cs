@@ -19,10 +19,10 @@ namespace clsImgAggrPrj
         [DllImport("user32.dll", CharSet = CharSet.Auto)]
         public static extern IntPtr SendMessage(IntPtr hWnd, int msg, int wParam, int lParam);
 
-        [System.Runtime.InteropServices.DllImport("User32.dll")]
+        [DllImport("User32.dll")]
         public static extern bool SetCapture(IntPtr hWnd);
 
-        [System.Runtime.InteropServices.DllImport("user32.dll")]
+        [DllImport("user32.dll")]
         public static extern bool ReleaseCapture();
 
         public static void BeginUpdate(Control control)
@@ -431,20 +431,20 @@ namespace clsImgAggrPrj
             Color clrBack = Color.Empty;
             Color clrFore = Color.Empty;
 
-            Color clrActive = Color.Tomato;
-            Color clrDefaultActive = Color.Transparent;
-            Color clrDefaultFore = Color.White;
-            Color clrNotFore = Color.Black;
+            Color clrActiveBack = Color.Tomato;
+            Color clrInactiveBack = Color.Transparent;
+            Color clrActiveFore = Color.White;
+            Color clrInactiveFore = Color.Black;
 
             if (bActive)
             {
-                clrBack = clrActive;
-                clrFore = clrDefaultFore;
+                clrBack = clrActiveBack;
+                clrFore = clrActiveFore;
             }
             else
             {
-                clrBack = clrDefaultActive;
-                clrFore = clrNotFore;
+                clrBack = clrInactiveBack;
+                clrFore = clrInactiveFore;
             }
 
             btn.BackColor = clrBack;
@@ -510,13 +510,13 @@ namespace clsImgAggrPrj
                 String sText = Clipboard.GetText();
                 if (sText.Length > 0)
                 {
-                    string[] sArr1 = sText.Split(new string[] {"\r\n"}, StringSplitOptions.None);
-                    for (int iR = 0; iR < sArr1.Length; iR++)
+                    string[] arrLines = sText.Split(new string[] {"\r\n"}, StringSplitOptions.None);
+                    for (int iR = 0; iR < arrLines.Length; iR++)
                     {
-                        string[] sArr2 = sArr1[iR].Split(new string[] { "\t" }, StringSplitOptions.None);
-                        for ( int iC = 0; iC < sArr2.Length; iC++)
+                        string[] arrCells = arrLines[iR].Split(new string[] { "\t" }, StringSplitOptions.None);
+                        for ( int iC = 0; iC < arrCells.Length; iC++)
                         {
-                            retArr.Add( sArr2[iC] );
+                            retArr.Add( arrCells[iC] );
                         }
                     }
                 }
