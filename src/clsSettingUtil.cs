@@ -78,14 +78,14 @@ namespace clsImgAggrPrj
         /// <returns></returns>
         public static double getRefineWaveLength(double distance, double d, double radius)
         {
-            var lambda = 0.0;
+            var twoTheta = 0.0;
             //λ=2 * d * sin{(1/2) * tan-１ (r/ a)}
-            lambda = radius / distance;
-            lambda = Math.Atan(lambda);
+            twoTheta = radius / distance;
+            twoTheta = Math.Atan(twoTheta);
 
-            var siner = 0.5 * lambda;
+            var theta = 0.5 * twoTheta;
 
-            return 2.0 * d * Math.Sin(siner);
+            return 2.0 * d * Math.Sin(theta);
         }
         #endregion
         #endregion
@@ -144,7 +144,7 @@ namespace clsImgAggrPrj
         /// <returns></returns>
         public static double getDistance2Point(PointF p1, PointF p2)
         {
-            return getDistance2Point((double)p1.X, (double)p1.Y, (double)p2.X, (double)p2.Y);
+            return getDistance2Point(p1.X, p1.Y, p2.X, p2.Y);
         }
 
         public static double getDistance2Point(double p1_x, double p1_y, double p2_x, double p2_y)
@@ -211,46 +211,46 @@ namespace clsImgAggrPrj
                 rx = pos.X + (i * Math.Cos(angle));
                 ry = pos.Y + (i * Math.Sin(angle));
 
-                var @add = new stImageInfo();
-                @add.i = i;
-                @add.bEnabled = true;
-                @add.pPos.X = (int)Math.Round(rx);
-                @add.pPos.Y = (int)Math.Round(ry);
+                var stItem = new stImageInfo();
+                stItem.i = i;
+                stItem.bEnabled = true;
+                stItem.pPos.X = (int)Math.Round(rx);
+                stItem.pPos.Y = (int)Math.Round(ry);
 
-                addArrayListPos(@add, ref retArrTemp_plus);
+                addArrayListPos(stItem, ref retArrTemp_plus);
                 //----------------------------------------------------
                 rx = pos.X + (-i * Math.Cos(angle));
                 ry = pos.Y + (-i * Math.Sin(angle));
 
-                @add = new stImageInfo();
-                @add.i = -i;
-                @add.bEnabled = true;
-                @add.pPos.X = (int)Math.Round(rx);
-                @add.pPos.Y = (int)Math.Round(ry);
+                stItem = new stImageInfo();
+                stItem.i = -i;
+                stItem.bEnabled = true;
+                stItem.pPos.X = (int)Math.Round(rx);
+                stItem.pPos.Y = (int)Math.Round(ry);
 
-                addArrayListPos(@add, ref retArrTemp_minus);
+                addArrayListPos(stItem, ref retArrTemp_minus);
                 //----------------------------------------------------
             }
 
             for (int j = retArrTemp_plus.Count - 1; j >= 0; j--)
             {
-                var @add = retArrTemp_plus[j];
-                addArrayListPos(@add, ref retArr);
+                var stItem = retArrTemp_plus[j];
+                addArrayListPos(stItem, ref retArr);
             }
 
             //initial position
-            var @addPos = new stImageInfo();
-            @addPos.i = 0;
-            @addPos.bEnabled = true;
-            @addPos.pPos.X = (int)Math.Round((double)pos.X);
-            @addPos.pPos.Y = (int)Math.Round((double)pos.Y);
+            var stOrigin = new stImageInfo();
+            stOrigin.i = 0;
+            stOrigin.bEnabled = true;
+            stOrigin.pPos.X = (int)Math.Round(pos.X);
+            stOrigin.pPos.Y = (int)Math.Round(pos.Y);
 
-            addArrayListPos(@addPos, ref retArr);
+            addArrayListPos(stOrigin, ref retArr);
 
             for (int j = 0; j < retArrTemp_minus.Count; j++)
             {
-                var @add = retArrTemp_minus[j];
-                addArrayListPos(@add, ref retArr);
+                var stItem = retArrTemp_minus[j];
+                addArrayListPos(stItem, ref retArr);
             }
         }
 
@@ -331,7 +331,7 @@ namespace clsImgAggrPrj
         }
 
         /// <summary>
-        /// 半値位幅を取得する。
+        /// 半値幅を取得する。
         /// </summary>
         /// <param name="arrWidth"></param>
         /// <param name="halfValue"></param>
@@ -505,7 +505,7 @@ namespace clsImgAggrPrj
                 pos = arrWidth[i];
 
                 //2θ
-                var powR2theta = getDistance2Point((double)pos.pPos.X, (double)pos.pPos.Y, (double)posOrigin.pPos.X, (double)posOrigin.pPos.Y);
+                var powR2theta = getDistance2Point(pos.pPos.X, pos.pPos.Y, posOrigin.pPos.X, posOrigin.pPos.Y);
 
                 //値の算出
                 powR2theta = Math.Pow(powR2theta, 2.0);
@@ -564,9 +564,9 @@ namespace clsImgAggrPrj
                 }
 
                 var sqrt = Math.Sqrt(2.0 * sigmaSqr * ffx);
-                var msg = pos[0] - sqrt;
+                var dPos = pos[0] - sqrt;
 
-                val = val + msg;
+                val = val + dPos;
             }
 
             val = val / arrWidth.Count;
@@ -578,7 +578,7 @@ namespace clsImgAggrPrj
         #region getS
 
         /// <summary>
-        /// 原点点2ψθから弦歪まで点差分を求める値
+        /// 実測点と理論点の差から回折角の差分Δθを求める
         /// </summary>
         /// <param name="x_ie"></param>
         /// <param name="y_ie"></param>
@@ -587,7 +587,7 @@ namespace clsImgAggrPrj
         /// <param name="center_x"></param>
         /// <param name="center_y"></param>
         /// <param name="two_theta_e"></param>
-        /// <returns>点差分の値</returns>
+        /// <returns>Δθ</returns>
         public static double getDeltaTheta(double x_ie, double y_ie, double x_it, double y_it, double center_x, double center_y, double two_theta_e)
         {
             //(xit,yit)を求める
@@ -607,7 +607,7 @@ namespace clsImgAggrPrj
         }
 
         /// <summary>
-        /// 点差分から求めた点から弦歪までの長さ補正
+        /// 中心から実測点までの距離と2θから求めたカメラ長とL0の差ΔLを求める
         /// </summary>
         /// <param name="dSubDist"></param>
         /// <param name="dTwoTheta"></param>
@@ -623,7 +623,7 @@ namespace clsImgAggrPrj
         }
 
         /// <summary>
-        /// 基準半径と実測半径と基準半径から点差を求める
+        /// 理論半径と実測半径の差からカメラ長の補正値を求める
         /// </summary>
         /// <param name="theory_rad"></param>
         /// <param name="survey_rad"></param>
@@ -638,7 +638,7 @@ namespace clsImgAggrPrj
             return base_dist / theory_rad * deltaR;
         }
 
-        /// <param name="flgX">X軸計審フラグ：falseでY軸判定</param>
+        /// <param name="flgX">X軸計算フラグ：falseでY軸判定</param>
         /// <param name="center">(x, y)のセンター値</param>
         /// <param name="two_theta_t"></param>
         /// <param name="deltaTheta"></param>
@@ -765,8 +765,8 @@ namespace clsImgAggrPrj
             double twoTheta = 0.0;
             double s = 0.0;
             double q = 0.0;
-            bool bCalcelThetaS = false;
-            bool bCalcelTwoThetaR = false;
+            bool bCalcThetaS = false;
+            bool bCalcTwoThetaR = false;
 
             switch (emType)
             {
@@ -779,27 +779,27 @@ namespace clsImgAggrPrj
                         q = convInvAToInvNM(dValue);
                     }
                     s = convSToQ(q);
-                    bCalcelThetaS = true;
+                    bCalcThetaS = true;
                     break;
                 case emOutputType.S_A_1:
                     s = dValue;
-                    bCalcelThetaS = true;
+                    bCalcThetaS = true;
                     break;
                 case emOutputType.S_nm_1:
                     s = convInvAToInvNM(dValue);
-                    bCalcelThetaS = true;
+                    bCalcThetaS = true;
                     break;
                 case emOutputType.d_A:
                     s = convSToD(dValue);
-                    bCalcelThetaS = true;
+                    bCalcThetaS = true;
                     break;
                 case emOutputType.d_nm:
                     s = convSToD(convAToNM(dValue));
-                    bCalcelThetaS = true;
+                    bCalcThetaS = true;
                     break;
                 case emOutputType.TwoTheta:
                     twoTheta = getRadianFromDegree(dValue);
-                    bCalcelTwoThetaR = true;
+                    bCalcTwoThetaR = true;
                     break;
                 case emOutputType.r:
                     r = dValue * Math.Pow(10, 7);
@@ -807,17 +807,17 @@ namespace clsImgAggrPrj
             }
 
             #region KeyStone
-            if (bCalcelThetaS)
+            if (bCalcThetaS)
             {
                 twoTheta = convThetaToS(s, dWavelength) * 2.0;
-                bCalcelTwoThetaR = true;
-                bCalcelThetaS = false;
+                bCalcTwoThetaR = true;
+                bCalcThetaS = false;
             }
 
-            if (bCalcelTwoThetaR)
+            if (bCalcTwoThetaR)
             {
                 r = convRToTwoTheta(twoTheta, distance);
-                bCalcelTwoThetaR = false;
+                bCalcTwoThetaR = false;
             }
             #endregion KeyStone
 
@@ -828,35 +828,35 @@ namespace clsImgAggrPrj
         {
             double ret = 0.0;
             var tmp = dR / (dDistance * Math.Pow(10, 7));
-            var theta = Math.Atan(tmp);
-            var thetaHalf = theta / 2.0;
+            var twoTheta = Math.Atan(tmp);
+            var theta = twoTheta / 2.0;
 
-            var Sinθ = convSToTheta(thetaHalf, dWavelength);
-            var Qinθ = convQToTheta(thetaHalf, dWavelength);
-            var Dinθ = convDtoS(Sinθ);
+            var s = convSToTheta(theta, dWavelength);
+            var q = convQToTheta(theta, dWavelength);
+            var d = convDtoS(s);
 
             switch (emType)
             {
                 case emOutputType.Q_A_1:
-                    ret = Qinθ;
+                    ret = q;
                     break;
                 case emOutputType.Q_nm_1:
-                    ret = convInvNMToInvA(Qinθ);
+                    ret = convInvNMToInvA(q);
                     break;
                 case emOutputType.S_A_1:
-                    ret = Sinθ;
+                    ret = s;
                     break;
                 case emOutputType.S_nm_1:
-                    ret = convInvNMToInvA(Sinθ);
+                    ret = convInvNMToInvA(s);
                     break;
                 case emOutputType.d_A:
-                    ret = Dinθ;
+                    ret = d;
                     break;
                 case emOutputType.d_nm:
-                    ret = convNMToA(Dinθ);
+                    ret = convNMToA(d);
                     break;
                 case emOutputType.TwoTheta:
-                    ret = getDegreeFromRadian(theta);
+                    ret = getDegreeFromRadian(twoTheta);
                     break;
                 case emOutputType.r:
                     ret = dR / Math.Pow(10, 7);
