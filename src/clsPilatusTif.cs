@@ -266,24 +266,24 @@ namespace clsImgAggrPrj
                 i = 0;
                 while (i < Width)
                 {
-                    arrMaxCol[i] = m_arrData[i].Cast<double>().Max();
+                    arrMaxCol[i] = m_arrData[i].Max();
                     i++;
                 }
-                DataMax = arrMaxCol.Cast<double>().Max();
+                DataMax = arrMaxCol.Max();
 
                 arrMaxCol = new double[Width];
                 i = 0;
                 while (i < Width)
                 {
-                    double iCol = 0;
-                    if (m_arrData[i].Cast<double>().Where(n => n > 0).Count() > 0)
+                    double dColMin = 0;
+                    if (m_arrData[i].Where(n => n > 0).Count() > 0)
                     {
-                        iCol = m_arrData[i].Cast<double>().Where(n => n > 0).Min();
+                        dColMin = m_arrData[i].Where(n => n > 0).Min();
                     }
-                    arrMaxCol[i] = iCol;
+                    arrMaxCol[i] = dColMin;
                     i++;
                 }
-                DataMin = arrMaxCol.Cast<double>().Where(n => n > 0).Min();
+                DataMin = arrMaxCol.Where(n => n > 0).Min();
                
                 bReturn = true;
             }
@@ -622,7 +622,7 @@ namespace clsImgAggrPrj
             switch (emType)
             {
                 case emDataType.Double:
-                    dVal = (Double)BitConverter.ToDouble(by, 0);
+                    dVal = BitConverter.ToDouble(by, 0);
                     break;
                 case emDataType.Float: 
                     dVal = BitConverter.ToSingle(by, 0); 
@@ -671,7 +671,7 @@ namespace clsImgAggrPrj
             string s = "";
             int iVersion = 0;
             Int64 iOffset = 0;
-            int iIFEntry = 0;
+            int iEntryCount = 0;
             
             ErrMsg = "";
             ErrTrace = "";
@@ -679,7 +679,7 @@ namespace clsImgAggrPrj
             try
             {
                 by = new byte[] { byArr[0], byArr[1] };
-                s = System.Text.Encoding.ASCII.GetString(by);
+                s = Encoding.ASCII.GetString(by);
                 switch (s)
                 {
                     case "II":
@@ -700,11 +700,11 @@ namespace clsImgAggrPrj
                 by = new byte[] { byArr[4], byArr[5], byArr[6], byArr[7] };
                 iOffset = BitConverter.ToUInt32(by, 0);
                 by = new byte[] { byArr[iOffset],byArr[iOffset+ 1]};
-                iIFEntry = BitConverter.ToInt16(by, 0);
+                iEntryCount = BitConverter.ToInt16(by, 0);
 
                 Int64 iCntPos = iOffset + 2;
                 Int64 iNextOffset = 0;
-                for (int i = 0; i < iIFEntry; i++)
+                for (int i = 0; i < iEntryCount; i++)
                 {
                     if (!GetIFDInfo(byArr, iCntPos, ref iNextOffset))
                     {
@@ -727,9 +727,8 @@ namespace clsImgAggrPrj
             bool bReturn = false;
             byte[] by = null;
             stIFDData dataVal = new stIFDData();
-            bool bget = false;
+            bool bFound = false;
             int iTagId = 0;
-            int iIndex = 0;
 
             ErrMsg = "";
             ErrTrace = "";
@@ -741,18 +740,13 @@ namespace clsImgAggrPrj
                 dataVal.stTag = new stIFDTag();
                 dataVal.stTag.iId = iTagId;
 
-                iIndex = 0;
                 for(int i = 0; i < IFD_TAG.Length; i++)
                 {
                     if (iTagId == IFD_TAG[i].iId)
                     {
                         dataVal.stTag.sTag = IFD_TAG[i].sTag;
-                        bget = true;
+                        bFound = true;
                         break;
-                    }
-                    else
-                    {
-                        iIndex++;
                     }
                 }
 
@@ -764,11 +758,11 @@ namespace clsImgAggrPrj
                 dataVal.iData = BitConverter.ToInt32(by, 0);
 
 
-                if (bget && dataVal.iDataType == 2)
+                if (bFound && dataVal.iDataType == 2)
                 {
                     by = new byte[dataVal.iDataNum];
                     Array.Copy(byArr, dataVal.iData, by, 0, dataVal.iDataNum);
-                    dataVal.sData = Encoding.GetEncoding(932).GetString(by);
+                    dataVal.sData = Encoding.GetEncoding("shift_jis").GetString(by);
                 }
 
                 m_arrIFDInfo.Add(dataVal);
@@ -811,13 +805,12 @@ namespace clsImgAggrPrj
 
                 Parallel.For(0, Height, (int y) =>
                 {
-                    int j = y;
                     for (int i = 0; i < Width; i++)
                     {
-                        double dThis = getImgData(i, j);
-                        double dCov = cImgData.getImgData(i, j);
-                        double dSum = dThis + dCov;
-                        setImgData(i, j, dSum);
+                        double dThis = getImgData(i, y);
+                        double dAdd = cImgData.getImgData(i, y);
+                        double dSum = dThis + dAdd;
+                        setImgData(i, y, dSum);
                     }
                 });
 
