@@ -153,7 +153,7 @@ namespace clsImgAggrPrj
 
         //---------------------------------------------------------------------------------------------
         /// <summary>
-        /// ハンドル配列作成
+        /// データ配列作成
         /// </summary>
         //---------------------------------------------------------------------------------------------
         public void createDataArr(int width, int height)
@@ -200,7 +200,7 @@ namespace clsImgAggrPrj
         /// 基準イメージの調整
         /// </summary>
         //---------------------------------------------------------------------------------------------
-        private void ParallelSetImgData(clsImgData cDark, int x, int y, double dFactor)
+        private void adjustPixelData(clsImgData cDark, int x, int y, double dFactor)
         {
             double dDarkAve = 0;
 
@@ -222,7 +222,7 @@ namespace clsImgAggrPrj
         /// 基準イメージの調整
         /// </summary>
         //---------------------------------------------------------------------------------------------
-        private void setParallelImgData(clsImgData cDark, int iIdxY, double dFactor)
+        private void adjustRowData(clsImgData cDark, int iIdxY, double dFactor)
         {
             int x = 0;
 
@@ -230,14 +230,12 @@ namespace clsImgAggrPrj
             {
                 for (x = 0; x < Width; x++)
                 {
-                    int y = iIdxY;
-                    int ix = x;
                     //設定は、headerの値に関わらず、Width、Heightの順を厳守。多分呼び元がやってくれてるので、X、Yで問題ないと思うが。。。
-                    ParallelSetImgData(cDark, ix, y, dFactor);
+                    adjustPixelData(cDark, x, iIdxY, dFactor);
                     
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 //何もしない。
             }
@@ -261,7 +259,7 @@ namespace clsImgAggrPrj
                 //画像が縦長の場合、２重ループ回しても、ループとして遅いから。
                 for (y = 0; y < Height; y++)
                 {
-                    setParallelImgData(cDark, y, dFactor);
+                    adjustRowData(cDark, y, dFactor);
                 }
 
                 bRet = true;
@@ -290,12 +288,11 @@ namespace clsImgAggrPrj
                 double[] dWorkTmp = new double[Width];
 
                 //Max
-                dWorkTmp = new double[Width];
                 for (i = 0; i < Width; i++)
                 {
-                    dWorkTmp[i] = m_arrData[i].Cast<double>().Max();
+                    dWorkTmp[i] = m_arrData[i].Max();
                 }
-                DataMax = dWorkTmp.Cast<double>().Max();
+                DataMax = dWorkTmp.Max();
 
                 //Min（０を除く２行に分けて記載
                 dWorkTmp = new double[Width];
@@ -303,15 +300,15 @@ namespace clsImgAggrPrj
                 {
                     double dWkVal = 0;
 
-                    if (m_arrData[i].Cast<double>().Where(n => n > 0).Count() > 0)
+                    if (m_arrData[i].Where(n => n > 0).Count() > 0)
                     {
-                        dWkVal = m_arrData[i].Cast<double>().Where(n => n > 0).Min();
+                        dWkVal = m_arrData[i].Where(n => n > 0).Min();
                     }
 
                     dWorkTmp[i] = dWkVal;
                 }
 
-                DataMin = dWorkTmp.Cast<double>().Where(n => n > 0).Min();
+                DataMin = dWorkTmp.Where(n => n > 0).Min();
 
                 bRet = true;
             }
@@ -341,10 +338,9 @@ namespace clsImgAggrPrj
 
                 Parallel.For(0, Width, x =>
                 {
-                    int ix = x;
                     for (int y = 0; y < Height; y++)
                     {
-                        m_arrData[ix][y] += cAdd.m_arrData[ix][y];
+                        m_arrData[x][y] += cAdd.m_arrData[x][y];
                     }
                 });
 
@@ -378,10 +374,9 @@ namespace clsImgAggrPrj
                 {
                     Parallel.For(0, Width, x =>
                     {
-                        int ix = x;
                         for (int y = 0; y < Height; y++)
                         {
-                            m_arrData[ix][y] = m_arrData[ix][y] / 2;
+                            m_arrData[x][y] = m_arrData[x][y] / 2;
                         }
                     });
 
