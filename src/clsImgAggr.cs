@@ -103,7 +103,7 @@ namespace clsImgAggrPrj
         }
 
         /// <summary>
-        /// new不要で時間帯や変数等初期化状態のインスタンス作成
+        /// 自身のコピーを作成する
         /// </summary>
         /// <returns></returns>
         public clsImgAggr Clone()
@@ -213,7 +213,7 @@ namespace clsImgAggrPrj
             dlen[3] = Math.Ceiling(dresult);
 
             //一番大きい値を画像中心から一番遠い距離とする
-            return (long)dlen.Select(d => { return d; }).Max();
+            return (long)dlen.Max();
         }
 
         /// <summary>
@@ -299,11 +299,11 @@ namespace clsImgAggrPrj
 
                     if (cIfd.sData != null)
                     {
-                        string rescord = "";
+                        string sRecord = "";
 
                         if (cIfd.sData.Contains("\r\n"))
                         {
-                            rescord = "\r\n";
+                            sRecord = "\r\n";
                             string dataLine = cIfd.sData.Replace("\r\n", "\n");
                             dataLine = dataLine.Replace("\r", "\n");
                             dataLine = dataLine.Replace("\0", "");
@@ -317,16 +317,16 @@ namespace clsImgAggrPrj
                             {
                                 if (!aryData[j].Trim().Length.Equals(0))
                                 {
-                                    rescord = rescord + "#" + aryData[j] + "\r\n";
+                                    sRecord = sRecord + "#" + aryData[j] + "\r\n";
                                 }
                             }
                         }
                         else
                         {
-                            rescord += cIfd.sData;
+                            sRecord += cIfd.sData;
                         }
 
-                        msg += rescord;
+                        msg += sRecord;
                     }
                     else
                     {
@@ -541,7 +541,7 @@ namespace clsImgAggrPrj
         /// <param name="axisY">Y軸方向半径</param>
         /// <param name="retCrdArr">中心点から指定の距離の位置座標、結果を格納するリスト</param>
         /// <returns></returns>
-        public bool GetAllCoordinatesCircle(PointF center, long width, long height, double radius, double axisX, double axisY, ref List<System.Drawing.Point> retCrdArr)
+        public bool GetAllCoordinatesCircle(PointF center, long width, long height, double radius, double axisX, double axisY, ref List<Point> retCrdArr)
         {
             ErrMsg = "";
             ErrTrace = "";
@@ -555,8 +555,8 @@ namespace clsImgAggrPrj
 
             try
             {
-                double NextAngle = Math.PI * 2.0 / (8.0 * radius); // n分割
-                for (dnowAngle = 0; dnowAngle < Math.PI * 2.0; dnowAngle += NextAngle)
+                double dNextAngle = Math.PI * 2.0 / (8.0 * radius); // n分割
+                for (dnowAngle = 0; dnowAngle < Math.PI * 2.0; dnowAngle += dNextAngle)
                 {
                     dlen = clsSettingUtil.getEllipseDist(axisX, axisY, dnowAngle);
                     //X座標
@@ -564,7 +564,7 @@ namespace clsImgAggrPrj
                     //Y座標
                     dY = (center.Y + dlen * Math.Sin(dnowAngle));
 
-                    System.Drawing.Point pntPoint = new System.Drawing.Point();
+                    Point pntPoint = new Point();
                     pntPoint.X = (int)(Math.Round(dX));
                     pntPoint.Y = (int)(Math.Round(dY));
 
@@ -602,7 +602,7 @@ namespace clsImgAggrPrj
         /// <param name="width">対象画像の幅</param>
         /// <param name="height">対象画像の高さ</param>
         /// <param name="radius">回折円の径</param>
-        /// <param name="retCrdArr">指定違回折円の座標一覧</param>
+        /// <param name="retCrdArr">指定の回折円の座標一覧</param>
         /// <returns>true:成功 false:失敗</returns>
         public bool GetAllCoordinatesCircle(clsSlopeCoordinate cSlope, long width, long height, double radius, ref Point[] retCrdArr)
         {
@@ -613,19 +613,19 @@ namespace clsImgAggrPrj
             retCrdArr = null;
 
             List<Point> crdList = new List<Point>();
-            double twotheta = radius * (cSlope.PxDist * cSlope.PxPitch);
+            double dRadiusLength = radius * (cSlope.PxDist * cSlope.PxPitch);
 
             try
             {
-                double theta = cSlope.GetTwoTheta(twotheta);
-                Point[] crdArr = cSlope.GetCoordinateArr(twotheta, theta / 2.0, (int)(8.0 * radius));
+                double dTwoTheta = cSlope.GetTwoTheta(dRadiusLength);
+                Point[] crdArr = cSlope.GetCoordinateArr(dRadiusLength, dTwoTheta / 2.0, (int)(8.0 * radius));
 
                 for (int i = 0; i < crdArr.Length; i++)
                 {
-                    bool chk1 = (0 <= crdArr[i].X && crdArr[i].X < width);
-                    bool chk2 = (0 <= crdArr[i].Y && crdArr[i].Y < height);
-                    bool chk3 = (crdList.IndexOf(crdArr[i]) < 0);
-                    if (chk1 && chk2 && chk3)
+                    bool bInWidth = (0 <= crdArr[i].X && crdArr[i].X < width);
+                    bool bInHeight = (0 <= crdArr[i].Y && crdArr[i].Y < height);
+                    bool bNew = (crdList.IndexOf(crdArr[i]) < 0);
+                    if (bInWidth && bInHeight && bNew)
                     {
                         crdList.Add( crdArr[i]);
                     }
