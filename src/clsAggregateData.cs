@@ -119,12 +119,12 @@ namespace clsImgAggrPrj
         /// <param name="cImgData"></param>
         /// <param name="arrCrd">集計座標Pointクラス配列</param>
         /// <param name="arrMaskData">マスクデータ</param>
-        /// <param name="dist">十字(田)座標</param>
+        /// <param name="dist">距離(リングの半径)</param>
         /// <param name="iFileCnt">ファイル数</param>
         /// <param name="dCountThreshold">カウント数足切り閾値</param>
         /// <param name="dInvalidThreshold">不正値足切り閾値</param>
         /// <param name="bSubThreshold">不正値足切り閾値使用時、平均値からの差分値でしきい値判定する場合 true</param>
-        /// <param name="retMask">不正値足切りでNaaNになったPointをTAB区切りで返す</param>
+        /// <param name="retMask">不正値足切りでNaNになったPointをTAB区切りで返す</param>
         /// <param name="retHistData">ヒストグラムのデータをTAB区切りで返す</param>
         /// <param name="retHistNum">ヒストグラムの頻度をTAB区切りで返す</param>
         /// <returns>true=正常, false=異常</returns>
@@ -317,19 +317,19 @@ namespace clsImgAggrPrj
             bool bret = false;
 
             int ccnt = arrState.Length;
-            int ecnt = 0;
-            int icnt = 0;
             int dcnt = 0;
+            int icnt = 0;
+            int ecnt = 0;
 
             for (int i = 0; i < arrState.Length; i++)
             {
                 switch (arrState[i])
                 {
                     case 0:
-                        dcnt++;
+                        ecnt++;
                         break;
                     case 1:
-                        ecnt++;
+                        dcnt++;
                         break;
                     case 2:
                         icnt++;
@@ -339,8 +339,8 @@ namespace clsImgAggrPrj
                 }
             }
 
-            double noval = (double)(ccnt - (ecnt + icnt)) / ccnt;
-            if(dCountThreshold <= noval)
+            double dValidRate = (double)(ccnt - (dcnt + icnt)) / ccnt;
+            if(dCountThreshold <= dValidRate)
             {
                 bret = true;
             }
@@ -483,7 +483,7 @@ namespace clsImgAggrPrj
                 double dval = arrData[i];
                 if (dval < 0) continue;
 
-                dtemp = Math.Pow(dval - dAverage, 2.0); ;
+                dtemp = Math.Pow(dval - dAverage, 2.0);
                 dtotal += dtemp;
             }
 
@@ -520,8 +520,7 @@ namespace clsImgAggrPrj
             for (int i = 0; i < arrData.Length; i++)
             {
                 // 状態で処理分け
-                int state = 0;
-                state = arrState[i];
+                int state = arrState[i];
                 if (state != 0)
                 {
                     if (state == 1)
@@ -572,7 +571,7 @@ namespace clsImgAggrPrj
 
 
             /// <summary>
-            /// 列挙子用構造体コンストラクタ処理
+            /// ヒストグラム構造体コンストラクタ処理
             /// </summary>
             /// <param name="dData"></param>
             /// <param name="iNum"></param>
