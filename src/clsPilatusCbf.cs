@@ -29,15 +29,14 @@ namespace clsImgAggrPrj
         {
             bool bRet = false;
 
-            string workStr = Encoding.GetEncoding("shift_jis").GetString(byData);
-            string[] workColla = workStr.Split('\n');
+            string sText = Encoding.GetEncoding("shift_jis").GetString(byData);
+            string[] arrLines = sText.Split('\n');
 
-            if (workColla != null)
+            if (arrLines != null)
             {
-                Parallel.For(0, workColla.Length, i =>
+                Parallel.For(0, arrLines.Length, i =>
                 {
-                    int idx = i;
-                    HeaderData.GetHeaderItem(workColla[idx].Trim());
+                    HeaderData.GetHeaderItem(arrLines[i].Trim());
                 });
 
                 bRet = true;
@@ -83,7 +82,7 @@ namespace clsImgAggrPrj
 
         //---------------------------------------------------------------------------------------------
         /// <summary>
-        /// ハンドル保存用２次元配列を作成して、ハンドル値をセット
+        /// 画素値保存用２次元配列を作成して、画素値をセット
         /// </summary>
         //---------------------------------------------------------------------------------------------
         public bool SetImgData(byte[] byArr ,emDataType emType)
@@ -137,77 +136,77 @@ namespace clsImgAggrPrj
 
                 m_arrData = new double[Width][];
 
-                for (int y = 0; y < Width; y++)
+                for (int x = 0; x < Width; x++)
                 {
-                    m_arrData[y] = new double[Height];
+                    m_arrData[x] = new double[Height];
                 }
 
-                int bi = 0;
-                long num = 0;
-                long num2 = 0;
-                double num3 = 0;
+                int iPos = 0;
+                long lDelta = 0;
+                long lValue = 0;
+                double dPixel = 0;
 
                 for (int iy = 0; iy < Height; iy++)
                 {
                     for (int ix = 0; ix < Width; ix++)
                     {
-                        num3 = 0;
-                        if (bi > bArr.Length)
+                        dPixel = 0;
+                        if (iPos > bArr.Length)
                         {
                             break;
                         }
-                        num = (sbyte)bArr[bi];
-                        if (num > -128) //-127 ～ 127
+                        lDelta = (sbyte)bArr[iPos];
+                        if (lDelta > -128) //-127 ～ 127
                         {
-                            num2 += num;
-                            num3 += num2;
-                            bi++;
+                            lValue += lDelta;
+                            dPixel += lValue;
+                            iPos++;
                         }
-                        else if (num == -128)
+                        else if (lDelta == -128)
                         {
-                            bi++;
-                            byte[] byTmpArr = new byte[2] { bArr[bi], bArr[bi + 1] };
-                            num = this.Conv2Byte(byTmpArr);
+                            iPos++;
+                            byte[] byTmpArr = new byte[2] { bArr[iPos], bArr[iPos + 1] };
+                            lDelta = this.Conv2Byte(byTmpArr);
 
-                            if (num > -32768) //-32767 ～ 32767
+                            if (lDelta > -32768) //-32767 ～ 32767
                             {
-                                num2 += num;
-                                num3 += num2;
-                                bi = bi + 2;
+                                lValue += lDelta;
+                                dPixel += lValue;
+                                iPos = iPos + 2;
                             }
-                            else if (num == -32768)
+                            else if (lDelta == -32768)
                             {
-                                bi = bi + 2;
-                                byTmpArr = new byte[4] { bArr[bi], bArr[bi + 1], bArr[bi + 2], bArr[bi + 3] };
-                                num = this.Conv4Byte(byTmpArr, emType);
+                                iPos = iPos + 2;
+                                byTmpArr = new byte[4] { bArr[iPos], bArr[iPos + 1], bArr[iPos + 2], bArr[iPos + 3] };
+                                lDelta = this.Conv4Byte(byTmpArr, emType);
 
-                                if (Math.Abs((double)num) < 2147483648) //-2147483647 ～ 2147483647
+                                if (Math.Abs((double)lDelta) < 2147483648) //-2147483647 ～ 2147483647
                                 {
-                                    num2 += num;
-                                    num3 += num2;
-                                    bi = bi + 4;
+                                    lValue += lDelta;
+                                    dPixel += lValue;
+                                    iPos = iPos + 4;
                                 }
-                                else if (num > -2147483648)
+                                else if (lDelta > -2147483648)
                                 {
-                                    num2 += num;
-                                    num3 += num2;
-                                    bi = bi + 4;
+                                    lValue += lDelta;
+                                    dPixel += lValue;
+                                    iPos = iPos + 4;
                                 }
-                                else if (num == -2147483648)
+                                else if (lDelta == -2147483648)
                                 {
-                                    bi = bi + 4;
-                                    byTmpArr = new byte[] { bArr[bi], bArr[bi + 1], bArr[bi + 2], bArr[bi + 3], bArr[bi + 4], bArr[bi + 5], bArr[bi + 6], bArr[bi + 7] };
-                                    num = this.Conv8Byte(byTmpArr, emType);
-                                    num2 += num;
-                                    num3 += num2;
-                                    bi = bi + 8;
+                                    iPos = iPos + 4;
+                                    byTmpArr = new byte[] { bArr[iPos], bArr[iPos + 1], bArr[iPos + 2], bArr[iPos + 3], bArr[iPos + 4], bArr[iPos + 5], bArr[iPos + 6], bArr[iPos + 7] };
+                                    lDelta = this.Conv8Byte(byTmpArr, emType);
+                                    lValue += lDelta;
+                                    dPixel += lValue;
+                                    iPos = iPos + 8;
                                 }
                             }
                         }
 
-                        if (clsCommonUtil.checkDoubleValueEnable(num3))
+                        if (clsCommonUtil.checkDoubleValueEnable(dPixel))
                         {
-                            m_arrData[ix][iy] += num3;
+                            m_arrData[ix][iy] += dPixel;
                         }
                     }
                 }
@@ -221,12 +220,11 @@ namespace clsImgAggrPrj
                 try
                 {
                     //Max
-                    dWorkTmp = new double[Width];
                     for (i = 0; i < Width; i++)
                     {
-                        dWorkTmp[i] = m_arrData[i].Cast<double>().Max();
+                        dWorkTmp[i] = m_arrData[i].Max();
                     }
-                    DataMax = dWorkTmp.Cast<double>().Max();
+                    DataMax = dWorkTmp.Max();
 
                     //Min（０を除く２行に分けて記載
                     dWorkTmp = new double[Width];
@@ -234,16 +232,16 @@ namespace clsImgAggrPrj
                     {
                         double dWkVal = 0;
 
-                        if (m_arrData[i].Cast<double>().Where(n => n > 0).Count() > 0)
+                        if (m_arrData[i].Where(n => n > 0).Count() > 0)
                         {
-                            dWkVal = m_arrData[i].Cast<double>().Where(n => n > 0).Min();
+                            dWkVal = m_arrData[i].Where(n => n > 0).Min();
                         }
 
                         dWorkTmp[i] = dWkVal;
                     }
-                    DataMin = dWorkTmp.Cast<double>().Where(n => n > 0).Min();
+                    DataMin = dWorkTmp.Where(n => n > 0).Min();
                 }
-                catch(Exception e)
+                catch(Exception)
                 {
                     //何もしない
                 }
@@ -298,8 +296,8 @@ namespace clsImgAggrPrj
 
         //---------------------------------------------------------------------------------------------
         /// <summary>
-        /// バイナリーの先頭から4バイトが「0x0C1A04D5」であり、 そのすぐ後ろから始まるバイナリから、バイナリデータのサイズが決静的できるので、 
-        /// その時点からMarkerの024Delimiterである「--CIF-BINARY-FORMAT-SECTION--」が出現するまでの領域
+        /// バイナリーの先頭から4バイトが「0x0C1A04D5」であり、 そのすぐ後ろから始まるバイナリから、バイナリデータのサイズが決定できるので、 
+        /// その時点からMarkerのDelimiterである「--CIF-BINARY-FORMAT-SECTION--」が出現するまでの領域
         /// </summary>
         /// <param name="byDataArr"></param>
         /// <param name="retTextArr"></param>
@@ -380,28 +378,28 @@ namespace clsImgAggrPrj
             byte[] byEnd = new byte[] { 0x2D, 0x2D, 0x43, 0x49, 0x46, 0x2D, 0x42, 0x49, 0x4E, 0x41, 0x52, 0x59 };
 
             //開始位置は、一番早く出てきた0x0C1A04D5の開始位置
-            int s = ArrayEx.IndexOf<byte>(byDataArr, byBegin) + byBegin.Length;
-            //終了位置は、Markerの24Delimiterである「--CIF-BINARY」の箇所
-            int e = ArrayEx.IndexOf<byte>(byDataArr, byEnd);
+            int iStart = ArrayEx.IndexOf<byte>(byDataArr, byBegin) + byBegin.Length;
+            //終了位置は、MarkerのDelimiterである「--CIF-BINARY」の箇所
+            int iEnd = ArrayEx.IndexOf<byte>(byDataArr, byEnd);
 
             bRet = true;
 
             while (bRet)
             {
-                if (e == -1)
+                if (iEnd == -1)
                 {
                     //endが取れない場合、最終行まで読み込む
-                    e = byDataArr.Length;
+                    iEnd = byDataArr.Length;
                     bRet = false;
                 }
-                else if (e < s)
+                else if (iEnd < iStart)
                 {
                     //開始位置より後に終了が来ているか。来ていない場合は、別の終了を取得し何度でもやりなおす
-                    byte[] byArr = new byte[byDataArr.Length - (e + byEnd.Length)];
+                    byte[] byArr = new byte[byDataArr.Length - (iEnd + byEnd.Length)];
 
-                    Array.Copy(byDataArr, e + byEnd.Length, byArr, 0, ((byDataArr.Length - (e + byEnd.Length))));
+                    Array.Copy(byDataArr, iEnd + byEnd.Length, byArr, 0, ((byDataArr.Length - (iEnd + byEnd.Length))));
 
-                    e = e + byEnd.Length + ArrayEx.IndexOf<byte>(byArr, byEnd) - 1;
+                    iEnd = iEnd + byEnd.Length + ArrayEx.IndexOf<byte>(byArr, byEnd) - 1;
 
                 }
                 else
@@ -411,10 +409,10 @@ namespace clsImgAggrPrj
             }
 
             //開始位置から終了位置の長さで配列作成
-            retByArr = new byte[e - s + 1];
+            retByArr = new byte[iEnd - iStart + 1];
 
             //開始位置から終了位置までを配列へコピー
-            Array.Copy(byDataArr, s, retByArr, 0, (e - s + 1));
+            Array.Copy(byDataArr, iStart, retByArr, 0, (iEnd - iStart + 1));
 
             return true;
         }
@@ -480,12 +478,11 @@ namespace clsImgAggrPrj
             ErrTrace = "";
             try
             {
-                string errWork = "";
                 byData = readAllByte(sFile);
 
                 if (!SetHeaderData(byData))
                 {
-                    sErr = errWork + "\r\n";
+                    sErr = "\r\n";
                     bRet = false;
                 }
 
@@ -545,15 +542,13 @@ namespace clsImgAggrPrj
 
                 Parallel.For(0, Height, y =>
                 {
-                    int iy = y;
-
                     for (int x = 0; x < Width; x++)
                     {
-                        double dVal = this.getImgData(x, iy);
-                        double dSum = cImgData.getImgData(x, iy);
-                        double dTmp = dVal + dSum;
+                        double dThis = this.getImgData(x, y);
+                        double dAdd = cImgData.getImgData(x, y);
+                        double dSum = dThis + dAdd;
 
-                        this.setImgData(x, iy, dTmp);
+                        this.setImgData(x, y, dSum);
                     }
                 });
 
