@@ -234,25 +234,25 @@ namespace clsImgAggrPrj
             for (int i = 0; i < RAXIS_INDEX.Length; i++)
             {
                 byte[] byByteOrder = new byte[RAXIS_INDEX[i][1]];
-                int nOwn = 0;
-                int nCont = 1;
+                int iPos = 0;
+                int iStep = 1;
                 if (RAXIS_INDEX[i][2] > 0)
                 {
                     if (byteOrder == 0)
                     {
-                        nOwn = RAXIS_INDEX[i][1] - 1;
-                        nCont = -1;
+                        iPos = RAXIS_INDEX[i][1] - 1;
+                        iStep = -1;
                     }
                     else
                     {
-                        nOwn = 0;
-                        nCont = 1;
+                        iPos = 0;
+                        iStep = 1;
                     }
                 }
                 for (int j = 0; j < RAXIS_INDEX[i][1]; j++)
                 {
-                    byByteOrder[nOwn] = byArr[RAXIS_INDEX[i][0] + j];
-                    nOwn += nCont;
+                    byByteOrder[iPos] = byArr[RAXIS_INDEX[i][0] + j];
+                    iPos += iStep;
                 }
                 switch (RAXIS_INDEX[i][0])
                 {
@@ -260,13 +260,13 @@ namespace clsImgAggrPrj
                         Name = Encoding.ASCII.GetString(byByteOrder);
                         break;
                     case 10:
-                        Version = GetStrOmitCHRL(Encoding.ASCII.GetString(byByteOrder), " ");
+                        Version = GetStrOmitCRLF(Encoding.ASCII.GetString(byByteOrder), " ");
                         break;
                     case 20:
-                        Crnm = GetStrOmitCHRL(Encoding.ASCII.GetString(byByteOrder), " ");
+                        Crnm = GetStrOmitCRLF(Encoding.ASCII.GetString(byByteOrder), " ");
                         break;
                     case 40:
-                        Crsys = GetStrOmitCHRL(Encoding.ASCII.GetString(byByteOrder), " ");
+                        Crsys = GetStrOmitCRLF(Encoding.ASCII.GetString(byByteOrder), " ");
                         break;
                     case 52:
                         m_dAlng = BitConverter.ToInt32(byByteOrder, 0);
@@ -287,25 +287,25 @@ namespace clsImgAggrPrj
                         m_dGamma = BitConverter.ToInt32(byByteOrder, 0);
                         break;
                     case 76:
-                        Spgr = GetStrOmitCHRL(Encoding.ASCII.GetString(byByteOrder), " ");
+                        Spgr = GetStrOmitCRLF(Encoding.ASCII.GetString(byByteOrder), " ");
                         break;
                     case 88:
                         m_dMosp = BitConverter.ToInt32(byByteOrder, 0);
                         break;
                     case 92:
-                        m_sMemo = GetStrOmitCHRL(Encoding.ASCII.GetString(byByteOrder), " ");
+                        m_sMemo = GetStrOmitCRLF(Encoding.ASCII.GetString(byByteOrder), " ");
                         break;
                     case 172:
-                        m_sReserve = GetStrOmitCHRL(Encoding.ASCII.GetString(byByteOrder), " ");
+                        m_sReserve = GetStrOmitCRLF(Encoding.ASCII.GetString(byByteOrder), " ");
                         break;
                     case 256:
-                        Date = GetStrOmitCHRL(Encoding.ASCII.GetString(byByteOrder), " ");
+                        Date = GetStrOmitCRLF(Encoding.ASCII.GetString(byByteOrder), " ");
                         break;
                     case 268:
-                        Measurer = GetStrOmitCHRL(Encoding.ASCII.GetString(byByteOrder), " ");
+                        Measurer = GetStrOmitCRLF(Encoding.ASCII.GetString(byByteOrder), " ");
                         break;
                     case 288:
-                        Target = GetStrOmitCHRL(Encoding.ASCII.GetString(byByteOrder), " ");
+                        Target = GetStrOmitCRLF(Encoding.ASCII.GetString(byByteOrder), " ");
                         break;
                     case 292:
                         m_dWaveLength = BitConverter.ToInt32(byByteOrder, 0);
@@ -317,10 +317,10 @@ namespace clsImgAggrPrj
                         m_dM2ta = BitConverter.ToInt32(byByteOrder, 0);
                         break;
                     case 320:
-                        m_sColm = GetStrOmitCHRL(Encoding.ASCII.GetString(byByteOrder), " ");
+                        m_sColm = GetStrOmitCRLF(Encoding.ASCII.GetString(byByteOrder), " ");
                         break;
                     case 340:
-                        m_sFilt = GetStrOmitCHRL(Encoding.ASCII.GetString(byByteOrder), " ");
+                        m_sFilt = GetStrOmitCRLF(Encoding.ASCII.GetString(byByteOrder), " ");
                         break;
                     case 344:
                         m_dCamr = BitConverter.ToInt32(byByteOrder, 0);
@@ -332,10 +332,10 @@ namespace clsImgAggrPrj
                         m_dCrnt = BitConverter.ToInt32(byByteOrder, 0);
                         break;
                     case 356:
-                        m_sFocs = GetStrOmitCHRL(Encoding.ASCII.GetString(byByteOrder), " ");
+                        m_sFocs = GetStrOmitCRLF(Encoding.ASCII.GetString(byByteOrder), " ");
                         break;
                     case 368:
-                        m_sOptc = GetStrOmitCHRL(Encoding.ASCII.GetString(byByteOrder), " ");
+                        m_sOptc = GetStrOmitCRLF(Encoding.ASCII.GetString(byByteOrder), " ");
                         break;
                     case 448:
                         m_iCshp = BitConverter.ToInt32(byByteOrder, 0);
@@ -344,13 +344,13 @@ namespace clsImgAggrPrj
                         m_dWvib = BitConverter.ToInt32(byByteOrder, 0);
                         break;
                     case 456:
-                        m_sRes2 = GetStrOmitCHRL(Encoding.ASCII.GetString(byByteOrder), " ");
+                        m_sRes2 = GetStrOmitCRLF(Encoding.ASCII.GetString(byByteOrder), " ");
                         break;
                     case 512:
-                        m_sMnax = GetStrOmitCHRL(Encoding.ASCII.GetString(byByteOrder), " ");
+                        m_sMnax = GetStrOmitCRLF(Encoding.ASCII.GetString(byByteOrder), " ");
                         break;
                     case 516:
-                        m_sBmax = GetStrOmitCHRL(Encoding.ASCII.GetString(byByteOrder), " ");
+                        m_sBmax = GetStrOmitCRLF(Encoding.ASCII.GetString(byByteOrder), " ");
                         break;
                     case 520:
                         m_dPhi0 = BitConverter.ToInt32(byByteOrder, 0);
@@ -386,7 +386,7 @@ namespace clsImgAggrPrj
                         m_dMu = BitConverter.ToInt32(byByteOrder, 0);
                         break;
                     case 564:
-                        m_sRes3 = GetStrOmitCHRL(Encoding.ASCII.GetString(byByteOrder), " ");
+                        m_sRes3 = GetStrOmitCRLF(Encoding.ASCII.GetString(byByteOrder), " ");
                         break;
                     case 744:
                         m_lXpxl = BitConverter.ToInt32(byByteOrder, 0);
@@ -422,10 +422,10 @@ namespace clsImgAggrPrj
                         m_dFt_2 = BitConverter.ToInt32(byByteOrder, 0);
                         break;
                     case 788:
-                        m_sHost = GetStrOmitCHRL(Encoding.ASCII.GetString(byByteOrder), " ");
+                        m_sHost = GetStrOmitCRLF(Encoding.ASCII.GetString(byByteOrder), " ");
                         break;
                     case 798:
-                        m_sIp = GetStrOmitCHRL(Encoding.ASCII.GetString(byByteOrder), " ");
+                        m_sIp = GetStrOmitCRLF(Encoding.ASCII.GetString(byByteOrder), " ");
                         break;
                     case 808:
                         m_lDr_x = BitConverter.ToInt32(byByteOrder, 0);
@@ -437,10 +437,10 @@ namespace clsImgAggrPrj
                         m_lDrxz = BitConverter.ToInt32(byByteOrder, 0);
                         break;
                     case 820:
-                        m_sRes4 = GetStrOmitCHRL(Encoding.ASCII.GetString(byByteOrder), " ");
+                        m_sRes4 = GetStrOmitCRLF(Encoding.ASCII.GetString(byByteOrder), " ");
                         break;
                     case 1000:
-                        m_sFile = GetStrOmitCHRL(Encoding.ASCII.GetString(byByteOrder), " ");
+                        m_sFile = GetStrOmitCRLF(Encoding.ASCII.GetString(byByteOrder), " ");
                         break;
                     case 1016:
                         m_iIext = BitConverter.ToInt32(byByteOrder, 0);
@@ -458,12 +458,12 @@ namespace clsImgAggrPrj
                         m_iByte = BitConverter.ToInt32(byByteOrder, 0);
                         break;
                     case 1036:
-                        m_sRes5 = GetStrOmitCHRL(Encoding.ASCII.GetString(byByteOrder), " ");
+                        m_sRes5 = GetStrOmitCRLF(Encoding.ASCII.GetString(byByteOrder), " ");
                         break;
                 }
             }
         }
-        private string GetStrOmitCHRL(string str, string sReplace)
+        private string GetStrOmitCRLF(string str, string sReplace)
         {
             string retStr = str.Replace("\r\n", sReplace).Replace("\r", sReplace).Replace("\n", sReplace);
             return retStr;
@@ -601,21 +601,20 @@ namespace clsImgAggrPrj
 
                     try
                     {
-                        arrLineMax = new double[Width];
                         i = 0;
                         for (; i < Width; ++i)
                         {
-                            arrLineMax[i] = (from n in m_arrData[i].Cast<double>() select n).Max();
+                            arrLineMax[i] = m_arrData[i].Max();
                         }
-                        DataMax = (from n in arrLineMax select n).Max();
+                        DataMax = arrLineMax.Max();
 
                         arrLineMax = new double[Width];
                         i = 0;
                         for (; i < Width; ++i)
                         {
                             double dData = 0;
-                            if ((from n in m_arrData[i].Cast<double>() where n > 0.0 select n).Count() > 0)
-                                dData = (from n in m_arrData[i].Cast<double>() where n > 0.0 select n).Min();
+                            if ((from n in m_arrData[i] where n > 0.0 select n).Count() > 0)
+                                dData = (from n in m_arrData[i] where n > 0.0 select n).Min();
                             arrLineMax[i] = dData;
                         }
                         DataMin = (from n in arrLineMax where n > 0.0 select n).Min();
@@ -641,20 +640,20 @@ namespace clsImgAggrPrj
 
         private long GetDataValue(byte[] data)
         {
-            long num = 0;
+            long lValue = 0;
             Int16 i16Value = BitConverter.ToInt16(data, 0);
 
             if (i16Value < 0)
             {
-                num = (short)(i16Value & 0x7fff);
-                num <<= 5;
+                lValue = i16Value & 0x7fff;
+                lValue <<= 5;
             }
             else
             {
-                num = i16Value;
+                lValue = i16Value;
             }
 
-            return num;
+            return lValue;
         }
         public bool SumImgData(clsRaxisImg cImgData)
         {
@@ -676,13 +675,12 @@ namespace clsImgAggrPrj
                 }
                 Parallel.For(0, Height, y =>
                     {
-                        int i = (int)y;
                         for (int x = 0; x < Width; x++)
                         {
-                            double dd = getImgData(x, i);
-                            double dd2 = cImgData.getImgData(x, i);
-                            double dd3 = dd + dd2;
-                            setImgData(x, i, dd3);
+                            double dThis = getImgData(x, y);
+                            double dAdd = cImgData.getImgData(x, y);
+                            double dSum = dThis + dAdd;
+                            setImgData(x, y, dSum);
                         }
                     });
 
