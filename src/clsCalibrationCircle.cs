@@ -134,13 +134,13 @@ namespace clsImgAggrPrj
 
         public void SetTwoTheta()
         {
-            double delta = Math.Asin((2 * Math.PI / D) * Wavelength / 12.566370614359172);
-            TwoTheta = 2 * delta;
+            double dTheta = Math.Asin((2 * Math.PI / D) * Wavelength / (4 * Math.PI));
+            TwoTheta = 2 * dTheta;
         }
         public void SetDefRadius()
         {
-            double tan = Distance * Math.Tan(TwoTheta);
-            DefRadius = tan / PxDist;
+            double dRadius = Distance * Math.Tan(TwoTheta);
+            DefRadius = dRadius / PxDist;
         }
 
         public stCalibrationPoint GetSurveyPoint(int index)
@@ -189,11 +189,11 @@ namespace clsImgAggrPrj
             {
                 CLS_SLOPE = new clsSlopeCoordinate(m_pfCenter, this.Distance, this.m_dPxWidth, this.m_dPxHeight, 1.0, this.Horizontal, this.Vertical);
                 Point[] ptRet = CLS_SLOPE.GetCoordinateArr(DefRadius, TwoTheta / 2.0, m_arrTheory.Length);
-                double delta = 360.0d / m_arrTheory.Length;
+                double dAngleStep = 360.0d / m_arrTheory.Length;
                 for (int i = 0; i < m_arrTheory.Length; i++)
                 {
                     m_arrTheory[i] = new stCalibrationPoint();
-                    m_arrTheory[i].dAngle = delta * i;
+                    m_arrTheory[i].dAngle = dAngleStep * i;
                     double distance = clsSettingUtil.getDistance2Point(m_pfCenter.X, m_pfCenter.Y, ptRet[i].X, ptRet[i].Y);
                     m_arrTheory[i].dDistance = distance;
                     m_arrTheory[i].pfPos = new PointF(ptRet[i].X, ptRet[i].Y);
@@ -207,14 +207,6 @@ namespace clsImgAggrPrj
                         m_arrTheory[i].bEnable = true;
                     }
                     m_arrTheory[i].dTwoTheta = Math.Atan(distance * PxDist / Distance);
-                    string s = "";
-                    s += m_arrTheory[i].bEnable.ToString() + "\t";
-                    s += m_arrTheory[i].dAngle.ToString() + "\t";
-                    s += m_arrTheory[i].dDistance.ToString() + "\t";
-                    s += m_arrTheory[i].pfPos.X.ToString() + "\t";
-                    s += m_arrTheory[i].pfPos.Y.ToString() + "\t";
-                    s += m_arrTheory[i].dTwoTheta.ToString() + "\t";
-                    s += m_arrTheory[i].dValue.ToString() + "\t";
                 }
             }
         }
@@ -253,7 +245,7 @@ namespace clsImgAggrPrj
         /// <summary>
         /// 理論値との情報から外れたデータを除外する
         /// </summary>
-        /// <param name="dJudgeDistance">理論は点と実測点の比較対象距離</param>
+        /// <param name="dJudgeDistance">理論点と実測点の比較対象距離</param>
         public void JudgeEnableData(double dJudgeDistance)
         {
             for (int i = 0; i < this.Count; i++)
@@ -309,7 +301,7 @@ namespace clsImgAggrPrj
         private bool AverageDeltaL(double deltaTheta, ref double retAveL)
         {
             bool bRet = false;
-            double Distance2px = this.Distance / PxDist;
+            double dDistancePx = this.Distance / PxDist;
             double dAverage = 0;
             int iCnt = 0;
             for (int i = 0; i < this.Count; i++)
@@ -319,8 +311,8 @@ namespace clsImgAggrPrj
                 if (stSur.bEnable)
                 {
                     double dDis = clsSettingUtil.getDistance2Point(this.Center, stSur.pfPos);
-                    double DeltaL = clsSettingUtil.getDeltaL(dDis, this.TwoTheta, stTheory.dTwoTheta, deltaTheta, Distance2px);
-                    dAverage += DeltaL;
+                    double dDeltaL = clsSettingUtil.getDeltaL(dDis, this.TwoTheta, stTheory.dTwoTheta, deltaTheta, dDistancePx);
+                    dAverage += dDeltaL;
                     iCnt++;
                 }
             }
@@ -341,15 +333,13 @@ namespace clsImgAggrPrj
         private bool AverageL(double deltaTheta, ref double retAveL)
         {
             bool bRet = false;
-            double Distance2px = this.Distance / PxDist;
+            double dDistancePx = this.Distance / PxDist;
             double dAverage = 0;
             int iCnt = 0;
-            double twoTheta = Math.Tan(TwoTheta + deltaTheta);
             double tan = Math.Tan(TwoTheta);
             for (int i = 0; i < this.Count; i++)
             {
                 stCalibrationPoint stSur = GetSurveyPoint(i);
-                stCalibrationPoint stTheory = GetTheoryPoint(i);
                 if (stSur.bEnable)
                 {
                     double dis = clsSettingUtil.getDistance2Point(this.Center, stSur.pfPos) / tan;
@@ -420,13 +410,11 @@ namespace clsImgAggrPrj
             PointF pfRetPoint = new PointF();
 
             clsSlopeCoordinate tempCoor = new clsSlopeCoordinate(this.Center, this.Distance, this.PxDist, this.PxDist, 1.0, this.Horizontal, this.Vertical);
-            double[] retDistance = new double[3];
 
             for (int i = 0; i < this.Count; i++)
             {
                 stCalibrationPoint stSur = GetSurveyPoint(i);
                 stCalibrationPoint stTheory = GetTheoryPoint(i);
-                double radTSur = clsSettingUtil.getRadianFromDegree(stSur.dAngle);
 
                 pfRetPoint = tempCoor.GetCenterToConvPoint(TwoTheta / 2, stTheory.dAngle, stTheory.pfPos);
                 dCenterX += pfRetPoint.X;
@@ -445,14 +433,11 @@ namespace clsImgAggrPrj
             }
             if (iCnt > 0)
             {
-                double fCx = dSumX / iCnt;
-                double fCy = dSumY / iCnt;
-                retCenter.X = (float)fCx;
-                retCenter.Y = (float)fCy;
-                retPercent = (double)iCnt / (double)Count;
-                string s = "";
-                s = "CenterX=" + retCenter.X.ToString() + "\tCenterY=" + retCenter.Y.ToString();
-                s = s + "\t (" + retPercent.ToString("0.0") + ")";
+                double dCx = dSumX / iCnt;
+                double dCy = dSumY / iCnt;
+                retCenter.X = (float)dCx;
+                retCenter.Y = (float)dCy;
+                retPercent = (double)iCnt / Count;
                 bRet = true;
             }
             if (tempCoor != null)
@@ -472,7 +457,7 @@ namespace clsImgAggrPrj
             bool bRet = false;
             retRadius = Double.NaN;
 
-            double sumAveWave = 0;
+            double dSumRadius = 0;
             double dRadiusAvg = 0;
             double dWorkRadius = 0;
             int iCnt = 0;
@@ -481,21 +466,18 @@ namespace clsImgAggrPrj
             {
                 if (m_arrTheory[i].bEnable && m_arrSurvey[i].bEnable)
                 {
-                    double distant = clsSettingUtil.getDistance2Point(this.Center, m_arrSurvey[i].pfPos);
-                    double dRetRadius = CLS_SLOPE.GetRadiusToTilts(TwoTheta, distant, m_arrSurvey[i].dAngle
+                    double dDistance = clsSettingUtil.getDistance2Point(this.Center, m_arrSurvey[i].pfPos);
+                    double dRetRadius = CLS_SLOPE.GetRadiusToTilts(TwoTheta, dDistance, m_arrSurvey[i].dAngle
                                                                     , this.RadHorizontal, this.RadVertical);
-                    sumAveWave += dRetRadius;
+                    dSumRadius += dRetRadius;
                     iCnt++;
                 }
             }
             if (iCnt > 0)
             {
                 retRadius = 0;
-                dRadiusAvg = sumAveWave / iCnt;
+                dRadiusAvg = dSumRadius / iCnt;
                 dWorkRadius = dRadiusAvg * PxDist;
-
-                string s = "";
-                s = "Radius=" + dWorkRadius.ToString() + " (" + dRadiusAvg.ToString() + ")";
 
                 retRadius = dWorkRadius;
 
@@ -531,19 +513,16 @@ namespace clsImgAggrPrj
         private double RefineDistanceWavelength(bool bWavelength, double wavelength, double distance, double radius)
         {
             double rdRet = double.NaN;
-            string s = "[" + D.ToString() + "] ";
             if (bWavelength)
             {
                 rdRet = 0;
                 rdRet = clsSettingUtil.getRefineWaveLength(distance, this.D, radius);
-                s += "Wevelength=" + rdRet.ToString();
             }
             else
             {
                 rdRet = 0;
                 double dRet = clsSettingUtil.getRefineDistance(wavelength, this.D, radius);
                 rdRet = dRet / Math.Pow(10, 7);
-                s += "Distance=" + dRet.ToString() + "(" + rdRet.ToString() + ")";
             }
             return rdRet;
         }
@@ -561,32 +540,30 @@ namespace clsImgAggrPrj
             ref double retWavelength, ref double retDistance)
         {
             bool bRet = false;
-            double liner = 0;
-            double tempC = this.Distance;
+            double dAveDistance = 0;
+            double dOrgDistance = this.Distance;
             double dAveReal = 0;
             double dAveL = 0;
-            double dDist2Theta = 0;
+            double dDistancePx = 0;
             double dRadius = 0;
-            if (AverageDistance(ref liner))
+            if (AverageDistance(ref dAveDistance))
             {
-                dAveReal = liner;
-                dAveL = liner / this.PxDist;
+                dAveReal = dAveDistance;
+                dAveL = dAveDistance / this.PxDist;
                 dRadius = 0;
-                string s = "L=" + dAveReal.ToString();
-                s = s + "\tPxL=" + (dAveReal / Math.Pow(10, 7)).ToString() + "mm";
                 if (stRefineFlg.bDistance)
                 {
                     this.Distance = dAveReal;
-                    dDist2Theta = dAveL;
+                    dDistancePx = dAveL;
                 }
                 else if (stRefineFlg.bWaveLength)
                 {
-                    this.Distance = tempC;
-                    dDist2Theta = tempC / this.PxDist;
+                    this.Distance = dOrgDistance;
+                    dDistancePx = dOrgDistance / this.PxDist;
                 }
                 this.SetDefRadius();
                 this.SetTwoTheta();
-                dRadius = dDist2Theta * Math.Tan(this.TwoTheta);
+                dRadius = dDistancePx * Math.Tan(this.TwoTheta);
                 this.SetTilts(dHorizontal, dVertical);
                 if (RefineRadius(ref dRadius))
                 {
@@ -624,10 +601,10 @@ namespace clsImgAggrPrj
         {
             bool bRet = false;
             double deltaTheta = 0;
-            double lAveReal = 0;
-            double lAveL = Distance / this.PxDist;
+            double dAveL = 0;
+            double dOrgDistancePx = Distance / this.PxDist;
             double dRadius = Double.NaN;
-            double ceL = Double.NaN;
+            double dAveDistance = Double.NaN;
             PointF retCenter = new PointF();
             double retPercent = 0;
             retParam = new stCalibrationParam();
@@ -638,14 +615,11 @@ namespace clsImgAggrPrj
             retParam.ImgHeight = (int)lImgHeight;
             if (AverageDeltaTheta(ref deltaTheta))
             {
-                if (AverageL(deltaTheta, ref lAveReal))
+                if (AverageL(deltaTheta, ref dAveL))
                 {
-                    string s = "DeltaTheta=" + deltaTheta.ToString() + "\tL=" + lAveReal.ToString();
-                    ceL = lAveReal * this.PxDist;
-                    double tLreal = lAveReal;
-                    s = "L=" + (ceL / Math.Pow(10, 7)).ToString() + "mm";
-                    dRadius = tLreal * Math.Tan(this.TwoTheta);
-                    Distance = ceL;
+                    dAveDistance = dAveL * this.PxDist;
+                    dRadius = dAveL * Math.Tan(this.TwoTheta);
+                    Distance = dAveDistance;
                     SetDefRadius();
                     SetTilts(dHorizontal, dVertical);
                     if (RefineCenter(ref retCenter, ref retPercent))
@@ -686,7 +660,7 @@ namespace clsImgAggrPrj
                             if (refineFlg.bWaveLength)
                             {
                                 retParam.WaveLength = RefineWavelength(this.Wavelength, this.Distance, dRadius);
-                                retParam.Distance = lAveL * this.PxDist / Math.Pow(10, 7);
+                                retParam.Distance = dOrgDistancePx * this.PxDist / Math.Pow(10, 7);
                             }
                             else if (refineFlg.bDistance)
                             {
@@ -703,7 +677,7 @@ namespace clsImgAggrPrj
         }
 
         /// <summary>
-        /// 円の中心で補正できる平行度
+        /// 円の中心に対する実測点と理論点の距離差の分散
         /// </summary>
         /// <returns></returns>
         public double GetCircleCenterDispersion()
@@ -712,27 +686,27 @@ namespace clsImgAggrPrj
         }
 
         /// <summary>
-        /// 円の座標で補正できる平行度
+        /// 指定座標に対する実測点と理論点の距離差の分散
         /// </summary>
         /// <param name="pfPos"></param>
         /// <returns></returns>
         public double GetCirclePosDispersion(PointF pfPos)
         {
             double ret = -1;
-            double bAve = -1;
+            double dAve = -1;
             double dTemp = 0;
             double dSum = 0;
             int iCount = 0;
-            double iDistance = 0;
+            double dTheoryDist = 0;
             double[] dAry = new double[Count];
 
             for (int i = 0; i < Count; i++)
             {
                 if (m_arrSurvey[i].bEnable && m_arrTheory[i].bEnable)
                 {
-                    double dS = clsSettingUtil.getDistance2Point(pfPos, m_arrSurvey[i].pfPos);
-                    iDistance = clsSettingUtil.getDistance2Point(pfPos, m_arrTheory[i].pfPos);
-                    dTemp = Math.Pow(dS - iDistance, 2);
+                    double dSurveyDist = clsSettingUtil.getDistance2Point(pfPos, m_arrSurvey[i].pfPos);
+                    dTheoryDist = clsSettingUtil.getDistance2Point(pfPos, m_arrTheory[i].pfPos);
+                    dTemp = Math.Pow(dSurveyDist - dTheoryDist, 2);
                     dSum += dTemp;
                     dAry[i] = dTemp;
                     iCount++;
@@ -741,10 +715,10 @@ namespace clsImgAggrPrj
             //平均値との違いを出す。
             if (iCount > 0 && iCount >= 10)
             {
-                bAve = dSum / iCount;
+                dAve = dSum / iCount;
             }
 
-            if (bAve >= 0)
+            if (dAve >= 0)
             {
                 dSum = 0;
                 iCount = 0;
@@ -752,7 +726,7 @@ namespace clsImgAggrPrj
                 {
                     if ((dAry[i] > 0))
                     {
-                        dTemp = Math.Pow((dAry[i] - bAve), 2);
+                        dTemp = Math.Pow((dAry[i] - dAve), 2);
                         dSum += dTemp;
                         iCount++;
                     }
@@ -797,10 +771,7 @@ namespace clsImgAggrPrj
         {
             retHorizontal = dInHorizontal;
             retVertical = dInVertical;
-            double inH = dInHorizontal;
-            double inV = dInVertical;
-            string s = "";
-            SetTilts(inH, inV);
+            SetTilts(dInHorizontal, dInVertical);
             for (int i = 0; i < Count; i++)
             {
                 stCalibrationPoint stTemp;
@@ -819,9 +790,7 @@ namespace clsImgAggrPrj
                 SetSurveyData(i, stTemp);
             }
 
-            AdjustTilts(inH, inV, lImgWidth, lImgHeight, ref retHorizontal, ref retVertical);
-            s = "Tilts [" + D.ToString() + "] IN H=" + inH.ToString() + " V=" + inV.ToString();
-            s = s + " OUT H=" + retHorizontal.ToString() + " V=" + retVertical.ToString();
+            AdjustTilts(dInHorizontal, dInVertical, lImgWidth, lImgHeight, ref retHorizontal, ref retVertical);
             SetTilts(retHorizontal, retVertical);
         }
 
@@ -831,13 +800,12 @@ namespace clsImgAggrPrj
             retHorizontal = dInHorizontal;
             retVertical = dInVertical;
             double[] dSubs = { 0, 0, 0, 0, 0, 0, 0, 0, 0 }; //取得誤差格納配列
-            double delta = 1;   //deltaμrad
-            double deVal = 1;   //deltaμrad
+            double dDeltaH = 1;   //deltaμrad
+            double dDeltaV = 1;   //deltaμrad
             bool bLoop = true;
             int iCnt = 0;
             int iLoop = 5;
-            string s = "";
-            double dSmVal = double.NaN;
+            double dMinVal = double.NaN;
 
             double[] dHAry = new double[dSubs.Length];
             double[] dVAry = new double[dSubs.Length];
@@ -846,7 +814,7 @@ namespace clsImgAggrPrj
             double dVert = dInVertical;
             //リストの用意
             dSubs[0] = GetSubTotalTheorySurveyAll(dInHorizontal, dInVertical, lImgWidth, lImgHeight);
-            dSmVal = dSubs[0];
+            dMinVal = dSubs[0];
             dHAry[0] = dHori;
             dHAry[1] = dHori;
             dHAry[2] = dHori;
@@ -873,18 +841,18 @@ namespace clsImgAggrPrj
                     dHAry[j] = dHori;
                     dVAry[j] = dVert;
                 }
-                dHAry[3] = dHAry[3] + delta;
-                dHAry[4] = dHAry[4] + delta;
-                dHAry[5] = dHAry[5] + delta;
-                dHAry[6] = dHAry[6] - delta;
-                dHAry[7] = dHAry[7] - delta;
-                dHAry[8] = dHAry[8] - delta;
-                dVAry[1] = dVAry[1] + deVal;
-                dVAry[2] = dVAry[2] - deVal;
-                dVAry[4] = dVAry[4] + deVal;
-                dVAry[5] = dVAry[5] - deVal;
-                dVAry[7] = dVAry[7] + deVal;
-                dVAry[8] = dVAry[8] - deVal;
+                dHAry[3] = dHAry[3] + dDeltaH;
+                dHAry[4] = dHAry[4] + dDeltaH;
+                dHAry[5] = dHAry[5] + dDeltaH;
+                dHAry[6] = dHAry[6] - dDeltaH;
+                dHAry[7] = dHAry[7] - dDeltaH;
+                dHAry[8] = dHAry[8] - dDeltaH;
+                dVAry[1] = dVAry[1] + dDeltaV;
+                dVAry[2] = dVAry[2] - dDeltaV;
+                dVAry[4] = dVAry[4] + dDeltaV;
+                dVAry[5] = dVAry[5] - dDeltaV;
+                dVAry[7] = dVAry[7] + dDeltaV;
+                dVAry[8] = dVAry[8] - dDeltaV;
 
                 dSubs[1] = GetSubTotalTheorySurveyAll(dHAry[1], dVAry[1], lImgWidth, lImgHeight);
                 dSubs[2] = GetSubTotalTheorySurveyAll(dHAry[2], dVAry[2], lImgWidth, lImgHeight);
@@ -895,16 +863,16 @@ namespace clsImgAggrPrj
                 dSubs[7] = GetSubTotalTheorySurveyAll(dHAry[7], dVAry[7], lImgWidth, lImgHeight);
                 dSubs[8] = GetSubTotalTheorySurveyAll(dHAry[8], dVAry[8], lImgWidth, lImgHeight);
 
-                int ind = GetIndexSmallestArrayValue(dSubs);
-                if (ind > 0 && ind < dSubs.Length)
+                int iMinIdx = GetIndexSmallestArrayValue(dSubs);
+                if (iMinIdx > 0 && iMinIdx < dSubs.Length)
                 {
-                    if (dSmVal > dSubs[ind])
+                    if (dMinVal > dSubs[iMinIdx])
                     {
-                        dSmVal = dSubs[ind];
-                        retHorizontal = dHAry[ind];
-                        retVertical = dVAry[ind];
-                        dHori = dHAry[ind];
-                        dVert = dVAry[ind];
+                        dMinVal = dSubs[iMinIdx];
+                        retHorizontal = dHAry[iMinIdx];
+                        retVertical = dVAry[iMinIdx];
+                        dHori = dHAry[iMinIdx];
+                        dVert = dVAry[iMinIdx];
                         dHAry[0] = dHori;
                         dHAry[1] = dHori;
                         dHAry[2] = dHori;
@@ -926,12 +894,12 @@ namespace clsImgAggrPrj
                     }
                     else
                     {
-                        if (dSmVal != dSubs[0])
+                        if (dMinVal != dSubs[0])
                         {
                             dHori = retHorizontal;
                             dVert = retVertical;
                             dSubs[0] = GetSubTotalTheorySurveyAll(dHori, dVert, lImgWidth, lImgHeight);
-                            dSmVal = dSubs[0];
+                            dMinVal = dSubs[0];
                             dHAry[0] = dHori;
                             dHAry[1] = dHori;
                             dHAry[2] = dHori;
@@ -958,12 +926,12 @@ namespace clsImgAggrPrj
                         }
                         else
                         {
-                            delta = Math.Pow(10, -1 * iCnt);
-                            deVal = Math.Pow(10, -1 * iCnt);
+                            dDeltaH = Math.Pow(10, -1 * iCnt);
+                            dDeltaV = Math.Pow(10, -1 * iCnt);
                         }
                     }
                 }
-                else if (ind == 0)
+                else if (iMinIdx == 0)
                 {
                     iCnt++;
                     if (iCnt > iLoop)
@@ -972,17 +940,15 @@ namespace clsImgAggrPrj
                     }
                     else
                     {
-                        delta = Math.Pow(10, -1 * iCnt);
-                        deVal = Math.Pow(10, -1 * iCnt);
+                        dDeltaH = Math.Pow(10, -1 * iCnt);
+                        dDeltaV = Math.Pow(10, -1 * iCnt);
                     }
                 }
-                else if (ind < 0)
+                else if (iMinIdx < 0)
                 {
                     bLoop = false;
                 }
             }
-            s = "In H=" + dInHorizontal.ToString() + " V=" + dInVertical.ToString();
-            s = s + " Out H=" + retHorizontal.ToString() + " V=" + retVertical.ToString();
         }
 
         public bool AdjustTiltsPoint(double dInHorizontal, double dInVertical, int iIndex,
@@ -992,13 +958,12 @@ namespace clsImgAggrPrj
             retHorizontal = dInHorizontal;
             retVertical = dInVertical;
             double[] dSubs = { 0, 0, 0, 0, 0, 0, 0, 0, 0 }; //取得誤差格納配列
-            double delta = 5;   //deltaμrad
-            double deVal = 5;   //deltaμrad
+            double dDeltaH = 5;   //deltaμrad
+            double dDeltaV = 5;   //deltaμrad
             bool bLoop = true;
             int iCnt = 0;
             int iLoop = 10;
-            string s = "";
-            double dSmVal = double.NaN;
+            double dMinVal = double.NaN;
 
             //リストの用意
             double[] dHAry = new double[dSubs.Length];
@@ -1009,7 +974,7 @@ namespace clsImgAggrPrj
             //リストの用意
             if (GetSubTheorySurvey(dInHorizontal, dInVertical, iIndex, ref dSubs[0]))
             {
-                dSmVal = dSubs[0];
+                dMinVal = dSubs[0];
                 dHAry[0] = dHori;
                 dHAry[1] = dHori;
                 dHAry[2] = dHori;
@@ -1036,18 +1001,18 @@ namespace clsImgAggrPrj
                         dHAry[j] = dHori;
                         dVAry[j] = dVert;
                     }
-                    dHAry[3] = dHAry[3] + delta;
-                    dHAry[4] = dHAry[4] + delta;
-                    dHAry[5] = dHAry[5] + delta;
-                    dHAry[6] = dHAry[6] - delta;
-                    dHAry[7] = dHAry[7] - delta;
-                    dHAry[8] = dHAry[8] - delta;
-                    dVAry[1] = dVAry[1] + deVal;
-                    dVAry[2] = dVAry[2] - deVal;
-                    dVAry[4] = dVAry[4] + deVal;
-                    dVAry[5] = dVAry[5] - deVal;
-                    dVAry[7] = dVAry[7] + deVal;
-                    dVAry[8] = dVAry[8] - deVal;
+                    dHAry[3] = dHAry[3] + dDeltaH;
+                    dHAry[4] = dHAry[4] + dDeltaH;
+                    dHAry[5] = dHAry[5] + dDeltaH;
+                    dHAry[6] = dHAry[6] - dDeltaH;
+                    dHAry[7] = dHAry[7] - dDeltaH;
+                    dHAry[8] = dHAry[8] - dDeltaH;
+                    dVAry[1] = dVAry[1] + dDeltaV;
+                    dVAry[2] = dVAry[2] - dDeltaV;
+                    dVAry[4] = dVAry[4] + dDeltaV;
+                    dVAry[5] = dVAry[5] - dDeltaV;
+                    dVAry[7] = dVAry[7] + dDeltaV;
+                    dVAry[8] = dVAry[8] - dDeltaV;
 
                     GetSubTheorySurvey(dHAry[1], dVAry[1], iIndex, ref dSubs[1]);
                     GetSubTheorySurvey(dHAry[2], dVAry[2], iIndex, ref dSubs[2]);
@@ -1058,17 +1023,17 @@ namespace clsImgAggrPrj
                     GetSubTheorySurvey(dHAry[7], dVAry[7], iIndex, ref dSubs[7]);
                     GetSubTheorySurvey(dHAry[8], dVAry[8], iIndex, ref dSubs[8]);
 
-                    int ind = GetIndexSmallestArrayValue(dSubs);
+                    int iMinIdx = GetIndexSmallestArrayValue(dSubs);
 
-                    if (ind > 0 && ind < dSubs.Length)
+                    if (iMinIdx > 0 && iMinIdx < dSubs.Length)
                     {
-                        if (dSmVal > dSubs[ind])
+                        if (dMinVal > dSubs[iMinIdx])
                         {
-                            dSmVal = dSubs[ind];
-                            retHorizontal = dHAry[ind];
-                            retVertical = dVAry[ind];
-                            dHori = dHAry[ind];
-                            dVert = dVAry[ind];
+                            dMinVal = dSubs[iMinIdx];
+                            retHorizontal = dHAry[iMinIdx];
+                            retVertical = dVAry[iMinIdx];
+                            dHori = dHAry[iMinIdx];
+                            dVert = dVAry[iMinIdx];
                             dHAry[0] = dHori;
                             dHAry[1] = dHori;
                             dHAry[2] = dHori;
@@ -1090,12 +1055,12 @@ namespace clsImgAggrPrj
                         }
                         else
                         {
-                            if (dSmVal != dSubs[0])
+                            if (dMinVal != dSubs[0])
                             {
                                 dHori = retHorizontal;
                                 dVert = retVertical;
                                 GetSubTheorySurvey(dHori, dVert, iIndex, ref dSubs[0]);
-                                dSmVal = dSubs[0];
+                                dMinVal = dSubs[0];
                                 dHAry[0] = dHori;
                                 dHAry[1] = dHori;
                                 dHAry[2] = dHori;
@@ -1122,12 +1087,12 @@ namespace clsImgAggrPrj
                             }
                             else
                             {
-                                delta = Math.Pow(10, -1 * iCnt);
-                                deVal = Math.Pow(10, -1 * iCnt);
+                                dDeltaH = Math.Pow(10, -1 * iCnt);
+                                dDeltaV = Math.Pow(10, -1 * iCnt);
                             }
                         }
                     }
-                    else if (ind == 0)
+                    else if (iMinIdx == 0)
                     {
                         iCnt++;
                         if (iCnt > iLoop)
@@ -1136,20 +1101,17 @@ namespace clsImgAggrPrj
                         }
                         else
                         {
-                            delta = Math.Pow(10, -1 * iCnt);
-                            deVal = Math.Pow(10, -1 * iCnt);
+                            dDeltaH = Math.Pow(10, -1 * iCnt);
+                            dDeltaV = Math.Pow(10, -1 * iCnt);
                         }
                     }
-                    else if (ind < 0)
+                    else if (iMinIdx < 0)
                     {
                         bLoop = false;
                     }
                 }
                 bRet = true;
             }
-            s = "[" + iIndex.ToString() + "] Return=" + bRet.ToString();
-            s = s + " In H=" + dInHorizontal.ToString() + " V=" + dInVertical.ToString();
-            s = s + " Out H=" + retHorizontal.ToString() + " V=" + retVertical.ToString();
             return bRet;
         }
 
@@ -1294,10 +1256,10 @@ namespace clsImgAggrPrj
 
             if (dVal != -1)
             {
-                int ind = Array.IndexOf<double>(dBefore, dVal);
-                if (ind >= 0)
+                int iMinIdx = Array.IndexOf<double>(dBefore, dVal);
+                if (iMinIdx >= 0)
                 {
-                    iRet = ind;
+                    iRet = iMinIdx;
                 }
             }
             return iRet;
