@@ -15,7 +15,7 @@ namespace clsImgAggrPrj
 		public double dValue;
 
 		/// <summary>
-		/// IClonable
+		/// ICloneable
 		/// </summary>
 		/// <returns></returns>
 		public clsCalibrationCycleInfo Clone()  
@@ -41,7 +41,7 @@ namespace clsImgAggrPrj
 	public class clsCalibrationTotal
 	{
 		/// <summary>
-		/// KIT 거리에 대한 라디얼 저장
+		/// Calibration rings, one for each d of the calibrant
 		/// </summary>
 		List<clsCalibrationCircle> m_arrCircleData;
 		double m_dHorizontal = double.NaN;
@@ -64,7 +64,7 @@ namespace clsImgAggrPrj
 
 		private double m_dWavelength;
 		/// <summary>
-		/// 파장
+		/// Wavelength
 		/// </summary>
 		public double Wavelength
 		{
@@ -74,7 +74,7 @@ namespace clsImgAggrPrj
 
 		private double m_dDistance;
 		/// <summary>
-		/// 카메라와 검출기 사이 거리
+		/// Distance between sample and detector
 		/// </summary>
 		public double Distance
 		{
@@ -84,7 +84,7 @@ namespace clsImgAggrPrj
 
 		
 		/// <summary>
-		/// PATTERN의 수평 기울기
+		/// Horizontal tilt of the pattern
 		/// </summary>
 		public double Horizontal
 		{
@@ -93,7 +93,7 @@ namespace clsImgAggrPrj
 		}
 
 		/// <summary>
-		/// pattern의 수직 기울기
+		/// Vertical tilt of the pattern
 		/// </summary>
 		public double Vertical
 		{
@@ -103,7 +103,7 @@ namespace clsImgAggrPrj
 
 
 		/// <summary>
-		/// 빔 중심 (Beam Center)
+		/// Beam center
 		/// </summary>
 		private PointF m_pfCenter;
 		public PointF Center
@@ -113,7 +113,7 @@ namespace clsImgAggrPrj
 		}
 
 		/// <summary>
-		/// 이미지의 픽셀당 거리
+		/// Distance per image pixel
 		/// </summary>
 		private double m_dPxWidth;
 		private double m_dPxHeight;
@@ -127,7 +127,7 @@ namespace clsImgAggrPrj
 		#endregion
 		#region Con/Destruction
 		/// <summary>
-		/// 생성자
+		/// Constructor
 		/// </summary>	
 		public clsCalibrationTotal(double wavelength, double distance, double horizontal, double vertical, PointF center, double pxWidth, double pxHeight)
 		{			
@@ -145,7 +145,7 @@ namespace clsImgAggrPrj
 		}
 
 		/// <summary>
-		/// 소멸자
+		/// Destructor
 		/// </summary>
 		~clsCalibrationTotal()
 		{
@@ -159,31 +159,31 @@ namespace clsImgAggrPrj
 		}
 
 		#endregion
-		#region KIT의 라디얼 제어
+		#region Calibration rings
 		/// <summary>
-		/// KIT로 구성된 원을 추가
+		/// Adds a calibration ring
 		/// </summary>
-		/// <param name="circle">KIT로 구성된 원</param>
+		/// <param name="circle">Calibration ring</param>
 		public void AddCircleData(clsCalibrationCircle circle)
 		{
 			m_arrCircleData.Add(circle);
 		}
 
 		/// <summary>
-		/// 인덱스에 해당하는 라디얼 반환
+		/// Returns the ring at the index
 		/// </summary>
 		/// <param name="index"></param>
-		/// <returns>KIT로 구성된 원</returns>
+		/// <returns>Calibration ring</returns>
 		public clsCalibrationCircle GetCircleData(int index)
 		{
 			return m_arrCircleData[index];
 		}
 
 		/// <summary>
-		/// D값에 해당하는 라디얼 반환
+		/// Returns the ring of the d value
 		/// </summary>
 		/// <param name="d"></param>
-		/// <returns>KIT로 구성된 원</returns>
+		/// <returns>Calibration ring</returns>
 		public clsCalibrationCircle GetCircleData(double d)
 		{
 			clsCalibrationCircle circle = null;
@@ -199,7 +199,7 @@ namespace clsImgAggrPrj
 		}
 
 		/// <summary>
-		/// KIT로 구성된 원 정보 취득(D)
+		/// Index of the ring of the d value
 		/// </summary>
 		/// <param name="d"></param>
 		/// <returns></returns>
@@ -220,7 +220,7 @@ namespace clsImgAggrPrj
 		}
 
 		/// <summary>
-		/// 수정
+		/// Replaces the ring at the index
 		/// </summary>
 		/// <param name="index"></param>
 		/// <param name="circle"></param>
@@ -234,7 +234,7 @@ namespace clsImgAggrPrj
 		}
 
 		/// <summary>
-		/// 삭제
+		/// Deletes the ring at the index
 		/// </summary>
 		/// <param name="index"></param>
 		public void DeleteCircleData(int index)
@@ -243,9 +243,9 @@ namespace clsImgAggrPrj
 		}
 
 		/// <summary>
-		/// KIT로 구성된 원을 몇개 가지고 있나?
+		/// Number of calibration rings
 		/// </summary>
-		/// <returns>KIT로 구성된 라디얼 개수</returns>
+		/// <returns>Number of rings</returns>
 		public int CountCircleData()
 		{
 			return m_arrCircleData.Count;
@@ -267,12 +267,12 @@ namespace clsImgAggrPrj
 		}
 
 		/// <summary>
-		/// 계산하여 구한 고리중(D)최소 한개의 경우에 대해 값이 유효하면 값 변경(Horizontal, Vertical)
+		/// Refines the tilts (Horizontal, Vertical) at each point over all rings (d) and averages the points that succeed
 		/// </summary>
-		/// <param name="dDefHorizontal">초기값 tilt.horizontal(입력, 출력</param>
-		/// <param name="dDefVertical">초기값 tilt.vertical(입력, 출력</param>
-		/// <param name="retHorizontal">반환값 - 유효 다면 반환값으로 설정 </param>
-		/// <param name="retVertical">반환값 - 유효 다면 반환값으로 설정</param>		
+		/// <param name="dDefHorizontal">Initial horizontal tilt</param>
+		/// <param name="dDefVertical">Initial vertical tilt</param>
+		/// <param name="retHorizontal">Refined tilt, set when at least one point succeeds</param>
+		/// <param name="retVertical">Refined tilt, set when at least one point succeeds</param>		
 		public bool RefineTiltsTotal(PointF pfCenter, double dWavelength, double dDistance, double dDefHorizontal, double dDefVertical, 
 			ref double retHorizontal, ref double retVertical)
 		{
@@ -286,27 +286,27 @@ namespace clsImgAggrPrj
 			double dAddHorizontal = 0, dAddVertical = 0;
 
 			clsCalibrationCircle[] circles = m_arrCircleData.ToArray();
-			stRefTitls[] refTitls = new stRefTitls[circles[0].Count];
+			stRefTitls[] refTilts = new stRefTitls[circles[0].Count];
 			double[] dEvals = new double[circles.Length];
 
 			SetCircleParamAll(pfCenter, dWavelength, dDistance, dHorizontal, dVertical, ref circles);
 
 			for (int posIndex = 0; posIndex < circles[0].Count; posIndex++)
 			{
-				bool bPointsBool = AdjustTiltsPoints(posIndex, circles, dHorizontal, dVertical, ref dAddHorizontal, ref dAddVertical);
+				bool bPointEnable = AdjustTiltsPoints(posIndex, circles, dHorizontal, dVertical, ref dAddHorizontal, ref dAddVertical);
 
-				refTitls[posIndex] = new stRefTitls(bPointsBool, dAddHorizontal, dAddVertical);
+				refTilts[posIndex] = new stRefTitls(bPointEnable, dAddHorizontal, dAddVertical);
 			}
 
 			double dSumHori = 0, dSumVert = 0;
 			int iCount = 0;
-			// 계산결과 평균
-			for (int i = 0; i < refTitls.Length; i++)
+			// Average of the results
+			for (int i = 0; i < refTilts.Length; i++)
 			{
-				if (refTitls[i].bEnable)
+				if (refTilts[i].bEnable)
 				{
-					dSumHori += refTitls[i].dHorizontal;
-					dSumVert += refTitls[i].dVertical;
+					dSumHori += refTilts[i].dHorizontal;
+					dSumVert += refTilts[i].dVertical;
 
 					iCount++;
 				}
@@ -320,15 +320,11 @@ namespace clsImgAggrPrj
 
 				bReturn = true;
 			}
-			
-			string strMessage = "bEnable=" + bReturn.ToString()
-						+ " Horizontal=" + retHorizontal.ToString()
-						+ " Vertical=" + retVertical.ToString();
 
 			return bReturn;
 		}
 
-		private void SetCircleTitls(double dHorizontal, double dVertical, ref clsCalibrationCircle[] retCircles)
+		private void SetCircleTilts(double dHorizontal, double dVertical, ref clsCalibrationCircle[] retCircles)
 		{
 			for (int i = 0; i < retCircles.Length; i++)
 			{
@@ -353,7 +349,6 @@ namespace clsImgAggrPrj
 			bool bDo = true;
 			int iLoopCount = 0;
 			int iMaxCount = 5;
-			string strMessage = "";
 
 			bool[] bEnabledLayer = new bool[cCircles.Length];
 
@@ -538,10 +533,6 @@ namespace clsImgAggrPrj
 				bDoReturn = false;
 			}
 
-			strMessage = "[" + iIndex.ToString() + "] Return=" + bDoReturn.ToString();
-			strMessage += " In H=" + dInHorizontal.ToString() + " V=" + dInVertical.ToString();
-			strMessage += " Out H=" + retHorizontal.ToString() + " V=" + retVertical.ToString();
-
 			return bDoReturn;
 		}
 
@@ -576,30 +567,30 @@ namespace clsImgAggrPrj
 				}
 			}
 
-			double[] rangeSubs = new double[arrAveSub.Length];
+			double[] arrSorted = new double[arrAveSub.Length];
 			Array.Copy(arrAveSub, retAve, arrAveSub.Length);
 
-			Array.Copy(arrAveSub, rangeSubs, arrAveSub.Length);
-			//정렬
-			Array.Sort<double>(rangeSubs);
+			Array.Copy(arrAveSub, arrSorted, arrAveSub.Length);
+			//Sort
+			Array.Sort<double>(arrSorted);
 
 			double dSmallValue = -1;
-			for (int i = 0; i < rangeSubs.Length; i++)
+			for (int i = 0; i < arrSorted.Length; i++)
 			{
-				if (rangeSubs[i] != -1)
+				if (arrSorted[i] != -1)
 				{
-					dSmallValue = rangeSubs[i];
+					dSmallValue = arrSorted[i];
 					break;
 				}
 			}
 
 			if (dSmallValue != -1)
 			{
-				double arrTemp = 0;
+				double dAve = 0;
 				for (int i = 0; i < arrAveSub.Length; i++)
 				{
-					arrTemp = arrAveSub[i];
-					if (dSmallValue.Equals(arrTemp))
+					dAve = arrAveSub[i];
+					if (dSmallValue.Equals(dAve))
 					{
 						if (iIndex == -1)
 						{

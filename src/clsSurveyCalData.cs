@@ -9,7 +9,7 @@ namespace clsImgAggrPrj
 		public bool bEnabled;
 		public stImageInfo[] stArrData;
 		/// <summary>
-		/// IClonable
+		/// ICloneable
 		/// </summary>
 		/// <returns></returns>
 		public clsSurveyCalData Clone()  
