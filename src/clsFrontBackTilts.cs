@@ -132,14 +132,14 @@ namespace clsImgAggrPrj
 
 		public bool GetHorizontal(int iIndex, ref double retHorizontal)
 		{
-			return GetTitls(iIndex, true, ref retHorizontal);
+			return GetTilts(iIndex, true, ref retHorizontal);
 		}
 		public bool GetVertical(int iIndex, ref double retVertical)
 		{
-			return GetTitls(iIndex, false, ref retVertical);
+			return GetTilts(iIndex, false, ref retVertical);
 		}
 
-		private bool GetTitls(int iIndex, bool bHorizontal, ref double retTilts)
+		private bool GetTilts(int iIndex, bool bHorizontal, ref double retTilts)
 		{
 			bool bReturn = false;
 

@@ -37,7 +37,7 @@ namespace clsImgAggrPrj
         /// <summary>
         /// リング集計時の角度幅
         /// </summary>
-        double AGGREGATE_AMGLE;
+        double AGGREGATE_ANGLE;
         /// <summary>
         /// ピクセルサイズ
         /// </summary>
@@ -117,7 +117,7 @@ namespace clsImgAggrPrj
             _iImgWidth = iWidth;
             _iImgHeight = iHeight;
             REFINE_CALI_SECTOR = sector;
-            AGGREGATE_AMGLE = 360.0 / REFINE_CALI_SECTOR;
+            AGGREGATE_ANGLE = 360.0 / REFINE_CALI_SECTOR;
             PIX_LENGTH = pix;
 
             //マスクの内容を変換する
@@ -268,14 +268,11 @@ namespace clsImgAggrPrj
         /// <param name="retPeak">ピークの強度</param>
         /// <param name="retPkIdx">ピークの位置</param>
         /// <param name="retHalfDist">半値位置</param>
-        private void getDefaultValuToFit(List<stImageInfo> arrImg, ref double retPeak, ref double retPkIdx, ref double retHalfDist)
+        private void getDefaultValueToFit(List<stImageInfo> arrImg, ref double retPeak, ref double retPkIdx, ref double retHalfDist)
         {
             retPeak = 0;
             retPkIdx = 0;
             retHalfDist = 0;
-            int iMaximum = 0;
-            int iMininum = 0;
-            getMinMaxIdxImgInfo(arrImg, ref iMininum, ref iMaximum);
             double dHalfIdx = 0.0;
             getMaxValToListImg(arrImg, ref retPkIdx, ref retPeak);
             clsSettingUtil.getHalfValueInfoSurvey(arrImg, retPeak / 2.0, (int)retPkIdx, ref dHalfIdx);
@@ -304,7 +301,7 @@ namespace clsImgAggrPrj
                 retArr = new string[dataLen, 2];
 
                 getMinMaxIdxImgInfo(arrImgCal, ref retMaxIdx, ref retMinIdx);
-                getDefaultValuToFit(arrImgCal, ref retPeak, ref retPkIdx, ref retHalfDist);
+                getDefaultValueToFit(arrImgCal, ref retPeak, ref retPkIdx, ref retHalfDist);
                 retPkIdx = arrImgCal[(int)retPkIdx].i;
                 for (int i = 0; i < dataLen; i++)
                 {
@@ -332,7 +329,7 @@ namespace clsImgAggrPrj
                 retArr = new string[dataLen, 2];
 
                 getMinMaxIdxImgInfo(arrImgCal, ref retGnuDef.iMaxIdx, ref retGnuDef.iMinIdx);
-                getDefaultValuToFit(arrImgCal, ref retGnuDef.dDefPeak, ref retGnuDef.dDefPkIdx, ref retGnuDef.dDefHalfDist);
+                getDefaultValueToFit(arrImgCal, ref retGnuDef.dDefPeak, ref retGnuDef.dDefPkIdx, ref retGnuDef.dDefHalfDist);
                 retGnuDef.dDefPkIdx = arrImgCal[(int)retGnuDef.dDefPkIdx].i;
                 retGnuDef.bEnabled = true;
                 for (int i = 0; i < dataLen; i++)
@@ -350,7 +347,7 @@ namespace clsImgAggrPrj
         /// </summary>
         /// <param name="arrImg">一時情報(保存するパス名がある)</param>
         /// <param name="arrFile">グラフデータ保存パス</param>
-        /// <param name="retDefData">Ganuplotで運用する値</param>
+        /// <param name="retDefData">Gnuplotで運用する値</param>
         /// <param name="retCmdPath">出力ファイル名</param>
         /// <returns>true:成功 false:失敗</returns>
         public bool saveDataFile(clsSurveyCalData[] arrImg, string[] arrFile, ref stGnuFitDefInfo[] retDefData, ref string[] retCmdPath)
@@ -384,7 +381,7 @@ namespace clsImgAggrPrj
         }
 
         /// <summary>
-        /// Ganuplot用のコマンドを作成
+        /// Gnuplot用のコマンドを作成
         /// </summary>
         /// <param name="arrDef"></param>
         /// <param name="arrGnuPath"></param>
@@ -396,7 +393,7 @@ namespace clsImgAggrPrj
         {
             retCmd.Clear();
             string sLine = "";
-            string sPlotPlot = "";
+            string sPlotFunc = "";
             string sPlotUsing = "";
             //----------------
             // パラメータのコードを作成する
@@ -458,7 +455,7 @@ namespace clsImgAggrPrj
                     {
                         sPlotUsing += ", ";
                     }
-                    sPlotPlot = sPlotPlot + "F" + nParIdx.ToString() + "(x) lt 1 lc rgb \"" + PLOT_COLOR[i % PLOT_COLOR.Length] + "\" lw 1, ";
+                    sPlotFunc = sPlotFunc + "F" + nParIdx.ToString() + "(x) lt 1 lc rgb \"" + PLOT_COLOR[i % PLOT_COLOR.Length] + "\" lw 1, ";
                     sPlotUsing = sPlotUsing + "\"" + arrGnuPath[i] + "\" lc rgb \"" + PLOT_COLOR[(i + 1) % PLOT_COLOR.Length] + "\" pt 1 ps 1 ";
 
                     #endregion
@@ -474,7 +471,7 @@ namespace clsImgAggrPrj
                 sLine = "unset key;";
                 retCmd.Add(sLine);
 
-                sLine = "plot " + sPlotPlot + sPlotUsing + ";";
+                sLine = "plot " + sPlotFunc + sPlotUsing + ";";
                 retCmd.Add(sLine);
             }
             //-------------------
@@ -566,7 +563,7 @@ namespace clsImgAggrPrj
 
             //---
             // 変数格納先
-            string savePath = "sav_" + dAngle.ToString() + ".txt"; ;
+            string savePath = "sav_" + dAngle.ToString() + ".txt";
             //---
             // ファイル保存先
             string cmdPath = "";
@@ -598,10 +595,6 @@ namespace clsImgAggrPrj
             {
                 return ret;
             }
-
-            DateTime dtToday = DateTime.Today;
-            DateTime dtNow = DateTime.Now;
-            string now = dtToday.ToString("yyyy/MM/dd") + " " + dtNow.ToString("HH:mm:ss fff");
 
             arrCmd.AddRange(arrPath);
             arrCmd.Add(savePath);
@@ -665,19 +658,19 @@ namespace clsImgAggrPrj
             retIdx = 0;
 
             int iRetIdx = 0;            //上記で求めた中央値(1回目)
-            int nNewMaxPixInedx = arrWidth[MaxIdx].i;   // 見つけた最大箇所ピクセル
+            int nNewMaxPixIndex = arrWidth[MaxIdx].i;   // 見つけた最大箇所ピクセル
 
             //ガウスフィッティング範囲の狭めて3回くらい実施
             for (int cnt = 0; cnt <= iCycleCnt; cnt++)
             {
                 //ピクセルポイントのガウスフィッティング結果を取得する
-                if (!getVertex(nNewMaxPixInedx, arrWidth, ref iRetIdx, ref sErrMsg))
+                if (!getVertex(nNewMaxPixIndex, arrWidth, ref iRetIdx, ref sErrMsg))
                 {
                     return ret; 
                 }
 
-                if (nNewMaxPixInedx == iRetIdx) { break; }
-                nNewMaxPixInedx = iRetIdx;
+                if (nNewMaxPixIndex == iRetIdx) { break; }
+                nNewMaxPixIndex = iRetIdx;
             }
 
             for (int i = 0; i < arrWidth.Count; i++)
@@ -783,7 +776,7 @@ namespace clsImgAggrPrj
 
         /// <summary>
         /// X,Xの2乗、Xの3乗、Xの4乗
-        /// Yの小数{ln(Y)}、X2乗*ln(Y)、X*ln(Y)の算出を行う
+        /// Yの対数{ln(Y)}、X2乗*ln(Y)、X*ln(Y)の算出を行う
         /// </summary>
         /// <param name="arrWidth">横長配列</param>
         private void setPointInfo(List<stImageInfo> arrWidth)
@@ -880,7 +873,7 @@ namespace clsImgAggrPrj
             double dD = 0.0;
             //---
             // 係数行列のデータを作成する
-            EXP_ITEM = new double[3, 4];
+            EXP_ITEM = new double[N, N + 1];
             for (int i = 0; i < N; i++)
             {
                 switch (i)
@@ -921,9 +914,9 @@ namespace clsImgAggrPrj
         /// <summary>
         /// ガウスの消去法で計算を行うメイン処理
         /// </summary>
-        /// <param name="dRetXc">分母を算出する</param>
-        /// <param name="dRetN">主面を算出する</param>
-        /// <param name="dRetSig2">主面を算出する</param>
+        /// <param name="dRetXc">頂点位置</param>
+        /// <param name="dRetN">ピーク強度</param>
+        /// <param name="dRetSig2">分散(σ^2)</param>
         private bool calcGaussElimination(ref double dRetXc, ref double dRetN, ref double dRetSig2)
         {
             double dRetRe = 0.0;
@@ -1019,7 +1012,7 @@ namespace clsImgAggrPrj
 
             retErr = "";
 
-            double dHolCent = 0.0;
+            double dHorCent = 0.0;
             double dVerCent = 0.0;
             double dWeightCnt = 0.0;
             double dDist = 0.0;
@@ -1035,7 +1028,7 @@ namespace clsImgAggrPrj
                 }
                 else
                 {
-                    dHolCent = 0.0; // 重み付き平均で集計する
+                    dHorCent = 0.0; // 重み付き平均で集計する
                     dVerCent = 0.0; // 重み付き平均で集計する
                     dDist = 0.0;    // 重み付き平均で集計する
                     dWave = 0.0;    // 重み付き平均で集計する
@@ -1046,7 +1039,7 @@ namespace clsImgAggrPrj
                         dWeightCnt += stArrParam[i].Reliability; //重みを記録(分母)
                         dDist += stArrParam[i].Distance * stArrParam[i].Reliability; //距離情報を集める(分子)
                         dWave += stArrParam[i].WaveLength * stArrParam[i].Reliability; //波長情報を集める(分子)
-                        dHolCent += stArrParam[i].Center.X * stArrParam[i].Reliability; // 重みでかける
+                        dHorCent += stArrParam[i].Center.X * stArrParam[i].Reliability; // 重みでかける
                         dVerCent += stArrParam[i].Center.Y * stArrParam[i].Reliability; // 重みでかける
                     }
                     dDist /= dWeightCnt;
@@ -1061,17 +1054,17 @@ namespace clsImgAggrPrj
                         dWave = 0;
                     }
                     stRet.WaveLength = (double)Math.Round((decimal)dWave, 5, MidpointRounding.AwayFromZero);
-                    dHolCent /= dWeightCnt;
-                    if (Double.IsNaN(dHolCent))
+                    dHorCent /= dWeightCnt;
+                    if (Double.IsNaN(dHorCent))
                     {
-                        dHolCent = 0;
+                        dHorCent = 0;
                     }
                     dVerCent /= dWeightCnt;
                     if (Double.IsNaN(dVerCent))
                     {
                         dVerCent = 0;
                     }
-                    stRet.Center.X = (float)Math.Round((decimal)dHolCent, 5, MidpointRounding.AwayFromZero);
+                    stRet.Center.X = (float)Math.Round((decimal)dHorCent, 5, MidpointRounding.AwayFromZero);
                     stRet.Center.Y = (float)Math.Round((decimal)dVerCent, 5, MidpointRounding.AwayFromZero);
                     #endregion
                 }
@@ -1100,7 +1093,7 @@ namespace clsImgAggrPrj
 
             retErr = "";
 
-            double dHolCent = 0.0;
+            double dHorCent = 0.0;
             double dVerCent = 0.0;
             double dWeightCnt = 0.0;
             double dDist = 0.0;
@@ -1118,7 +1111,7 @@ namespace clsImgAggrPrj
                 }
                 else
                 {
-                    dHolCent = 0.0; // 重み付き平均で集計する
+                    dHorCent = 0.0; // 重み付き平均で集計する
                     dVerCent = 0.0; // 重み付き平均で集計する
                     dDist = 0.0;    // 重み付き平均で集計する
                     dWave = 0.0;    // 重み付き平均で集計する
@@ -1129,7 +1122,7 @@ namespace clsImgAggrPrj
                         dWeightCnt += stArrParam[i].Reliability; //重みを記録(分母)
                         dDist += stArrParam[i].Distance * stArrParam[i].Reliability; //距離情報を集める(分子)
                         dWave += stArrParam[i].WaveLength * stArrParam[i].Reliability; //波長情報を集める(分子)
-                        dHolCent += stArrParam[i].Center.X * stArrParam[i].Reliability; // 重みでかける
+                        dHorCent += stArrParam[i].Center.X * stArrParam[i].Reliability; // 重みでかける
                         dVerCent += stArrParam[i].Center.Y * stArrParam[i].Reliability; // 重みでかける
                     }
                     dDist /= dWeightCnt;
@@ -1144,17 +1137,17 @@ namespace clsImgAggrPrj
                         dWave = 0;
                     }
                     stRet.WaveLength = (double)Math.Round((decimal)dWave, 5, MidpointRounding.AwayFromZero);
-                    dHolCent /= dWeightCnt;
-                    if (Double.IsNaN(dHolCent))
+                    dHorCent /= dWeightCnt;
+                    if (Double.IsNaN(dHorCent))
                     {
-                        dHolCent = 0;
+                        dHorCent = 0;
                     }
                     dVerCent /= dWeightCnt;
                     if (Double.IsNaN(dVerCent))
                     {
                         dVerCent = 0;
                     }
-                    stRet.Center.X = (float)Math.Round((decimal)dHolCent, 5, MidpointRounding.AwayFromZero);
+                    stRet.Center.X = (float)Math.Round((decimal)dHorCent, 5, MidpointRounding.AwayFromZero);
                     stRet.Center.Y = (float)Math.Round((decimal)dVerCent, 5, MidpointRounding.AwayFromZero);
                     #endregion
                 }
@@ -1189,7 +1182,7 @@ namespace clsImgAggrPrj
             Array.Copy(dBefore, arrCopySort, dBefore.Length);//コピー
             Array.Sort(arrCopySort);
             double dResultValue = arrCopySort[0];
-            int nCheckIndex = System.Array.IndexOf(dBefore, dResultValue);
+            int nCheckIndex = Array.IndexOf(dBefore, dResultValue);
             if (nCheckIndex >= 0)
             {
                 nRet = nCheckIndex;
@@ -1203,7 +1196,7 @@ namespace clsImgAggrPrj
         {
             double dRet = 0.0;
             double dSumUp = 0.0, dSumDown = 0.0;
-            int nCaumntUp = 0, nCaumntDown = 0;
+            int nCountUp = 0, nCountDown = 0;
 
             double dCalH = cCircle.Horizontal;
             double dCalV = cCircle.Vertical;
@@ -1238,12 +1231,12 @@ namespace clsImgAggrPrj
                         if ((dRad >= 0 && dRad < Math.PI/2.0) || (dRad > Math.PI*1.5 && dRad <= 2.0 * Math.PI))
                         {
                             dSumUp = dSumUp + Math.Pow(distScale, 2);
-                            nCaumntUp++;
+                            nCountUp++;
                         }
                         if((dRad > Math.PI/2.0) && (dRad < Math.PI*1.5))
                         {
                             dSumDown = dSumDown + Math.Pow(distScale, 2);
-                            nCaumntDown++;
+                            nCountDown++;
                         }
                     }
                     else // Vertical
@@ -1251,12 +1244,12 @@ namespace clsImgAggrPrj
                         if (dRad > 0 && dRad < Math.PI)
                         {
                             dSumUp = dSumUp + Math.Pow(distScale, 2);
-                            nCaumntUp++;
+                            nCountUp++;
                         }
                         if (dRad > Math.PI && dRad < 2.0*Math.PI)
                         {
                             dSumDown = dSumDown + Math.Pow(distScale, 2);
-                            nCaumntDown++;
+                            nCountDown++;
                         }
                     }
                 }
@@ -1265,13 +1258,13 @@ namespace clsImgAggrPrj
             double dAveUp = 0.0;
             double dAveDown= 0.0;
 
-            if (nCaumntUp > 0)
+            if (nCountUp > 0)
             {
-                dAveUp = dSumUp / (double)nCaumntUp;
+                dAveUp = dSumUp / nCountUp;
             }
-            if (nCaumntDown > 0)
+            if (nCountDown > 0)
             {
-                dAveDown = dSumDown / (double)nCaumntDown;
+                dAveDown = dSumDown / nCountDown;
             }
             dRet = dAveUp + dAveDown;
 
