@@ -80,7 +80,7 @@ namespace clsImgAggrPrj
         public clsCalibrants CALIBRANT_INFO; // default new
 
         /// <summary>
-        /// system.xmml 情報クラス
+        /// system.xml 情報クラス
         /// </summary>
         public clsSystemConfig SYSTEM_INFO; // default new
 
@@ -223,7 +223,7 @@ namespace clsImgAggrPrj
         }
 
         /// <summary>
-        /// 指定したタイプのカテゴリを返します。先には見つからなかったら、Nulを戻す
+        /// 指定したタイプのカテゴリを返します。見つからなかったら、nullを返す
         /// </summary>
         /// <param name="iType"></param>
         /// <returns></returns>
@@ -365,7 +365,7 @@ namespace clsImgAggrPrj
         {
             bool bFlg = false;
             String sFid = "";
-            clsFacility clsFid = null;
+            clsFacility cFacility = null;
             switch (emSearch)
             {
                 case emCounterFileSearch.Id:
@@ -375,10 +375,10 @@ namespace clsImgAggrPrj
                     bool bFacilityFlg = false;
                     for (int i = 0; i < FACILITY_INFO.Facility.Count; i++)
                     {
-                        clsFid = FACILITY_INFO.Facility[i];
-                        for (int j = 0; j < clsFid.CounterFile.Count; j++)
+                        cFacility = FACILITY_INFO.Facility[i];
+                        for (int j = 0; j < cFacility.CounterFile.Count; j++)
                         {
-                            if (sEqual.Equals(clsFid.CounterFile[j].Name))
+                            if (sEqual.Equals(cFacility.CounterFile[j].Name))
                             {
                                 bFacilityFlg = true;
                                 break;
@@ -386,37 +386,37 @@ namespace clsImgAggrPrj
                         }
                         if (bFacilityFlg)
                         {
-                            sFid = clsFid.Id;
+                            sFid = cFacility.Id;
                             break;
                         }
                     }
                     if (!bFacilityFlg)
                     {
-                        clsFid = null;
+                        cFacility = null;
                     }
                     break;
             }
-            if (sFid.Length > 0 && getFacilityInfo(sFid, emFacilitySearch.Id, ref clsFid))
+            if (sFid.Length > 0 && getFacilityInfo(sFid, emFacilitySearch.Id, ref cFacility))
             {
-                for (int i = 0; i < clsFid.CounterFile.Count; i++)
+                for (int i = 0; i < cFacility.CounterFile.Count; i++)
                 {
                     if (emSearch.Equals(emCounterFileSearch.Id))
                     {
                         // Idを検索
-                        if (sEqual.Equals(clsFid.CounterFile[i].Id)==false)
+                        if (sEqual.Equals(cFacility.CounterFile[i].Id)==false)
                         {
                             continue;
                         }
-                        retCounter = clsFid.CounterFile[i];
+                        retCounter = cFacility.CounterFile[i];
                         bFlg = true;
                         break;
                     }
                     else if (emSearch.Equals(emCounterFileSearch.Name))
                     {
                         // nameを検索
-                        if (sEqual.Equals(clsFid.CounterFile[i].Name))
+                        if (sEqual.Equals(cFacility.CounterFile[i].Name))
                         {
-                            retCounter = clsFid.CounterFile[i];
+                            retCounter = cFacility.CounterFile[i];
                             bFlg = true;
                             break;
                         }
@@ -435,15 +435,15 @@ namespace clsImgAggrPrj
         public string getCounterFileId(string sFacilityId, string sColName)
         {
             String ret = "";
-            clsFacility clsFid = null;
+            clsFacility cFacility = null;
 
-            if (getFacilityInfo(sFacilityId, emFacilitySearch.Id, ref clsFid))
+            if (getFacilityInfo(sFacilityId, emFacilitySearch.Id, ref cFacility))
             {
-                for (int i = 0; i < clsFid.CounterFile.Count; i++)
+                for (int i = 0; i < cFacility.CounterFile.Count; i++)
                 {
-                    if (sColName.Equals(clsFid.CounterFile[i].Name))
+                    if (sColName.Equals(cFacility.CounterFile[i].Name))
                     {
-                        ret = clsFid.CounterFile[i].Id;
+                        ret = cFacility.CounterFile[i].Id;
                         break;
                     }
                 }
@@ -461,15 +461,15 @@ namespace clsImgAggrPrj
         public bool getCounterFileInfoToColName(string sFacId, string sColName, ref clsCounterFile retCounter)
         {
             bool bRet = false;
-            clsFacility clsFid = new clsFacility();
+            clsFacility cFacility = new clsFacility();
 
-            if (getFacilityInfo(sFacId, emFacilitySearch.Id, ref clsFid))
+            if (getFacilityInfo(sFacId, emFacilitySearch.Id, ref cFacility))
             {
-                for (int i = 0; i < clsFid.CounterFile.Count; i++)
+                for (int i = 0; i < cFacility.CounterFile.Count; i++)
                 {
-                    if (sColName.Equals(clsFid.CounterFile[i].Name))
+                    if (sColName.Equals(cFacility.CounterFile[i].Name))
                     {
-                        retCounter = clsFid.CounterFile[i];
+                        retCounter = cFacility.CounterFile[i];
                         bRet = true;
                         break;
                     }
@@ -479,7 +479,7 @@ namespace clsImgAggrPrj
         }
 
         /// <summary>
-        /// キャリブランド名を返します。
+        /// キャリブラント名を返します。
         /// </summary>
         /// <param name="id"></param>
         /// <returns></returns>
@@ -777,7 +777,7 @@ namespace clsImgAggrPrj
         public bool checkSettingType(int iTarget, emSettingType emType)
         {
             bool ret = false;
-            if (((int)iTarget & (int)emType) > 0)
+            if ((iTarget & (int)emType) > 0)
             {
                 ret = true;
             }
@@ -1271,7 +1271,7 @@ namespace clsImgAggrPrj
         }
 
         /// <summary>
-        /// calibrant.xmlの項目を整列するプロパティ。
+        /// calibrantをIdで比較する。
         /// </summary>
         /// <param name="a"></param>
         /// <param name="b"></param>
@@ -1281,7 +1281,7 @@ namespace clsImgAggrPrj
             return int.Parse(a.Id) - int.Parse(b.Id);
         }
         /// <summary>
-        /// fileType.xmlの項目をIdで整列する。
+        /// detector.xmlのFileTypeをIdで整列する。
         /// </summary>
         public void sortFileType()
         {
@@ -1289,7 +1289,7 @@ namespace clsImgAggrPrj
         }
 
         /// <summary>
-        /// fileType.xmlの項目を整列するプロパティ。
+        /// FileTypeをIdで比較する。
         /// </summary>
         /// <param name="a"></param>
         /// <param name="b"></param>
@@ -1309,7 +1309,7 @@ namespace clsImgAggrPrj
         }
 
         /// <summary>
-        /// fileType.xmlの項目を整列するプロパティ。
+        /// DetectorTypeをIdで比較する。
         /// </summary>
         /// <param name="a"></param>
         /// <param name="b"></param>
@@ -1398,15 +1398,15 @@ namespace clsImgAggrPrj
         /// </summary>
         public void setConfCali()
         {
-            clsConfig backUp = CONFIG_INFO.Clone();
+            clsConfig cConfig = CONFIG_INFO.Clone();
 
-            backUp.WaveLength = CALIBRATION_INFO.WaveLength;
-            backUp.Distance = CALIBRATION_INFO.Distance;
-            backUp.Calibrant = CALIBRATION_INFO.Calibrant;
-            backUp.Center = CALIBRATION_INFO.Center;
-            backUp.SlopeH = CALIBRATION_INFO.SlopeH;
-            backUp.SlopeV = CALIBRATION_INFO.SlopeV;
-            CONFIG_INFO = new clsConfig(backUp);
+            cConfig.WaveLength = CALIBRATION_INFO.WaveLength;
+            cConfig.Distance = CALIBRATION_INFO.Distance;
+            cConfig.Calibrant = CALIBRATION_INFO.Calibrant;
+            cConfig.Center = CALIBRATION_INFO.Center;
+            cConfig.SlopeH = CALIBRATION_INFO.SlopeH;
+            cConfig.SlopeV = CALIBRATION_INFO.SlopeV;
+            CONFIG_INFO = new clsConfig(cConfig);
         }
 
         /// <summary>
@@ -1488,25 +1488,25 @@ namespace clsImgAggrPrj
             String sCounter0 = "";
             String sCounter1 = "";
 
-            clsFacility clsFid = new clsFacility();
-            if (getFacilityInfo(sFacilityName, emFacilitySearch.Name, ref clsFid))
+            clsFacility cFacility = new clsFacility();
+            if (getFacilityInfo(sFacilityName, emFacilitySearch.Name, ref cFacility))
             {
-                sFacilityId = clsFid.Id;
+                sFacilityId = cFacility.Id;
 
-                clsCounterFile clsCntYid = null;
-                if (getCounterFileInfoToColName(sFacilityId, sCol0Name, ref clsCntYid))
+                clsCounterFile cCounter = null;
+                if (getCounterFileInfoToColName(sFacilityId, sCol0Name, ref cCounter))
                 {
-                    sCounter0 = clsCntYid.Id;
+                    sCounter0 = cCounter.Id;
                 }
                 else
                 {
                     flg = false;
                 }
 
-                clsCntYid = null;
-                if (getCounterFileInfoToColName(sFacilityId, sCol1Name, ref clsCntYid))
+                cCounter = null;
+                if (getCounterFileInfoToColName(sFacilityId, sCol1Name, ref cCounter))
                 {
-                    sCounter1 = clsCntYid.Id;
+                    sCounter1 = cCounter.Id;
                 }
                 else
                 {
