@@ -1356,7 +1356,7 @@ namespace clsImgAggrPrj
         }
     }
     /// <summary>
-    /// cel_list.xml
+    /// calibrant.xml
     /// </summary>
     [XmlRoot("calibrants")]
     public class clsCalibrants : ICloneable

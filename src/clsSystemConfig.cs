@@ -181,7 +181,7 @@ namespace clsImgAggrPrj
         public clsSystemConfig()
         {
             PreviousSetting = 1;
-            PreviousSettingType = 0xff;
+            PreviousSettingType = (int)emSettingType.All;
             SysLogPath = "";
             SysLogDelFlg = 1;
             SysLogDelDays = 30;
