@@ -1,4 +1,3 @@
-using static clsImgAggrPrj.clsImgAggr;
 using System;
 using System.Collections;
 using System.Collections.Generic;
