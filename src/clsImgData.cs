@@ -94,6 +94,8 @@ namespace clsImgAggrPrj
             CloneData.ErrTrace = this.ErrTrace;
             CloneData.Offset = this.Offset;
             CloneData.DataByte = this.DataByte;
+            CloneData.DataType = this.DataType;
+            CloneData.ShowType = this.ShowType;
             //配列のディープコピー
             CloneData.m_arrData = new double[Width][];
             for (int x = 0; x < Width; x++)
@@ -237,7 +239,8 @@ namespace clsImgAggrPrj
             }
             catch (Exception)
             {
-                //何もしない。
+                //呼び元(adjustStdData)でエラーとする
+                throw;
             }
         }
 
@@ -308,7 +311,7 @@ namespace clsImgAggrPrj
                     dWorkTmp[i] = dWkVal;
                 }
 
-                DataMin = dWorkTmp.Where(n => n > 0).Min();
+                DataMin = dWorkTmp.Where(n => n > 0).DefaultIfEmpty().Min();
 
                 bRet = true;
             }

@@ -151,7 +151,7 @@ namespace clsImgAggrPrj
                     for (int ix = 0; ix < Width; ix++)
                     {
                         dPixel = 0;
-                        if (iPos > bArr.Length)
+                        if (iPos >= bArr.Length)
                         {
                             break;
                         }
@@ -389,7 +389,7 @@ namespace clsImgAggrPrj
                 if (iEnd == -1)
                 {
                     //endが取れない場合、最終行まで読み込む
-                    iEnd = byDataArr.Length;
+                    iEnd = byDataArr.Length - 1;
                     bRet = false;
                 }
                 else if (iEnd < iStart)
@@ -399,7 +399,8 @@ namespace clsImgAggrPrj
 
                     Array.Copy(byDataArr, iEnd + byEnd.Length, byArr, 0, ((byDataArr.Length - (iEnd + byEnd.Length))));
 
-                    iEnd = iEnd + byEnd.Length + ArrayEx.IndexOf<byte>(byArr, byEnd) - 1;
+                    int iNext = ArrayEx.IndexOf<byte>(byArr, byEnd);
+                    iEnd = (iNext == -1) ? -1 : iEnd + byEnd.Length + iNext - 1;
 
                 }
                 else
@@ -552,8 +553,7 @@ namespace clsImgAggrPrj
                     }
                 });
 
-                DataMax += cImgData.DataMax;
-                DataMin += cImgData.DataMin;
+                setDataMaxMin();
 
                 bRet = true;
             }

@@ -143,6 +143,7 @@ namespace clsImgAggrPrj
             {
                 ErrMsg = ex.Message;
                 ErrTrace = ex.StackTrace;
+                bReturn = false;
             }
             return bReturn;
         }
@@ -166,6 +167,7 @@ namespace clsImgAggrPrj
             {
                 ErrMsg = ex.Message;
                 ErrTrace = ex.StackTrace;
+                bReturn = false;
             }
             return bReturn;
         }
@@ -283,7 +285,7 @@ namespace clsImgAggrPrj
                     arrMaxCol[i] = dColMin;
                     i++;
                 }
-                DataMin = arrMaxCol.Where(n => n > 0).Min();
+                DataMin = arrMaxCol.Where(n => n > 0).DefaultIfEmpty().Min();
                
                 bReturn = true;
             }
@@ -518,7 +520,7 @@ namespace clsImgAggrPrj
             dataVal.stTag.sTag = IFD_TAG[IFD_TAG_INDEX_STRIPBYTECOUNTS].sTag;
             dataVal.iDataType = 4;
             dataVal.iDataNum = 1;
-            dataVal.iData = iOffset + iWidth * iHeight * 4;
+            dataVal.iData = iWidth * iHeight * 4;
             m_arrIFDInfo.Add(dataVal);
 
             dataVal = new stIFDData();
@@ -539,7 +541,7 @@ namespace clsImgAggrPrj
             int iByteArrCnt = 0;
             byte[] byArrData = null;
 
-            SetIFDInfo(iWidth, iHeight, iOffset, sImgDescription, sImgDescription.Length);
+            SetIFDInfo(iWidth, iHeight, iOffset, sImgDescription, Encoding.GetEncoding("shift_jis").GetByteCount(sImgDescription));
 
             byArr[0] = 0x49; //II
             byArr[1] = 0x49; //II
@@ -610,14 +612,13 @@ namespace clsImgAggrPrj
         {            
             double dVal = 0;
             Int64 offset = 0;
-            byte[] by = new byte[4];
+            byte[] by = new byte[8];
+            int iLen = Math.Min(DataByte, by.Length);
 
             offset = ((long)y * Width * DataByte) + ((long)x * DataByte) + Offset;
 
-            by[0] = byArr[offset];
-            by[1] = byArr[offset + 1];
-            by[2] = byArr[offset + 2];
-            by[3] = byArr[offset + 3];
+            Array.Copy(byArr, offset, by, 0, iLen);
+            if (ByteOrder == 1) { Array.Reverse(by, 0, iLen); }
 
             switch (emType)
             {
@@ -664,6 +665,18 @@ namespace clsImgAggrPrj
             return emReturn;
         }
 
+        /// <summary>
+        /// ファイルのバイトオーダー(Motorola)の値をBitConverterの読む順に並べ替える
+        /// </summary>
+        private byte[] ToByteOrder(byte[] by)
+        {
+            if (ByteOrder == 1)
+            {
+                Array.Reverse(by);
+            }
+            return by;
+        }
+
         private bool GetHeaderInfo(byte[] byArr)
         {
             bool bReturn = false;
@@ -693,14 +706,15 @@ namespace clsImgAggrPrj
                 }
 
                 by = new byte[] { byArr[2], byArr[3] };
-                iVersion = BitConverter.ToInt16(by, 0);
+                iVersion = BitConverter.ToInt16(ToByteOrder(by), 0);
                 s = iVersion.ToString();
                 Version = s;
 
+                m_arrIFDInfo.Clear();
                 by = new byte[] { byArr[4], byArr[5], byArr[6], byArr[7] };
-                iOffset = BitConverter.ToUInt32(by, 0);
+                iOffset = BitConverter.ToUInt32(ToByteOrder(by), 0);
                 by = new byte[] { byArr[iOffset],byArr[iOffset+ 1]};
-                iEntryCount = BitConverter.ToInt16(by, 0);
+                iEntryCount = BitConverter.ToInt16(ToByteOrder(by), 0);
 
                 Int64 iCntPos = iOffset + 2;
                 Int64 iNextOffset = 0;
@@ -736,7 +750,7 @@ namespace clsImgAggrPrj
             try
             {
                 by = new byte[] { byArr[startPos], byArr[startPos + 1] };
-                iTagId = BitConverter.ToInt16(by, 0);
+                iTagId = BitConverter.ToUInt16(ToByteOrder(by), 0);
                 dataVal.stTag = new stIFDTag();
                 dataVal.stTag.iId = iTagId;
 
@@ -751,11 +765,16 @@ namespace clsImgAggrPrj
                 }
 
                 by = new byte[] { byArr[startPos + 2], byArr[startPos + 3] };
-                dataVal.iDataType = BitConverter.ToInt16(by, 0);
+                dataVal.iDataType = BitConverter.ToInt16(ToByteOrder(by), 0);
                 by = new byte[] { byArr[startPos + 4], byArr[startPos + 5], byArr[startPos + 6], byArr[startPos + 7] };
-                dataVal.iDataNum = BitConverter.ToInt32(by, 0);
+                dataVal.iDataNum = BitConverter.ToInt32(ToByteOrder(by), 0);
                 by = new byte[] { byArr[startPos + 8], byArr[startPos + 9], byArr[startPos + 10], byArr[startPos + 11] };
-                dataVal.iData = BitConverter.ToInt32(by, 0);
+                if (ByteOrder == 1 && dataVal.iDataType == 3 && dataVal.iDataNum == 1)
+                {
+                    //SHORT値は値欄の先頭2バイトに入る
+                    by = new byte[] { 0, 0, byArr[startPos + 8], byArr[startPos + 9] };
+                }
+                dataVal.iData = BitConverter.ToInt32(ToByteOrder(by), 0);
 
 
                 if (bFound && dataVal.iDataType == 2)

@@ -269,28 +269,28 @@ namespace clsImgAggrPrj
                         Crsys = GetStrOmitCRLF(Encoding.ASCII.GetString(byByteOrder), " ");
                         break;
                     case 52:
-                        m_dAlng = BitConverter.ToInt32(byByteOrder, 0);
+                        m_dAlng = BitConverter.ToSingle(byByteOrder, 0);
                         break;
                     case 56:
-                        m_dBlng = BitConverter.ToInt32(byByteOrder, 0);
+                        m_dBlng = BitConverter.ToSingle(byByteOrder, 0);
                         break;
                     case 60:
-                        m_dClng = BitConverter.ToInt32(byByteOrder, 0);
+                        m_dClng = BitConverter.ToSingle(byByteOrder, 0);
                         break;
                     case 64:
-                        m_dAlfa = BitConverter.ToInt32(byByteOrder, 0);
+                        m_dAlfa = BitConverter.ToSingle(byByteOrder, 0);
                         break;
                     case 68:
-                        m_dBeta = BitConverter.ToInt32(byByteOrder, 0);
+                        m_dBeta = BitConverter.ToSingle(byByteOrder, 0);
                         break;
                     case 72:
-                        m_dGamma = BitConverter.ToInt32(byByteOrder, 0);
+                        m_dGamma = BitConverter.ToSingle(byByteOrder, 0);
                         break;
                     case 76:
                         Spgr = GetStrOmitCRLF(Encoding.ASCII.GetString(byByteOrder), " ");
                         break;
                     case 88:
-                        m_dMosp = BitConverter.ToInt32(byByteOrder, 0);
+                        m_dMosp = BitConverter.ToSingle(byByteOrder, 0);
                         break;
                     case 92:
                         m_sMemo = GetStrOmitCRLF(Encoding.ASCII.GetString(byByteOrder), " ");
@@ -308,13 +308,13 @@ namespace clsImgAggrPrj
                         Target = GetStrOmitCRLF(Encoding.ASCII.GetString(byByteOrder), " ");
                         break;
                     case 292:
-                        m_dWaveLength = BitConverter.ToInt32(byByteOrder, 0);
+                        m_dWaveLength = BitConverter.ToSingle(byByteOrder, 0);
                         break;
                     case 296:
                         m_sMcro = Encoding.ASCII.GetString(byByteOrder);
                         break;
                     case 316:
-                        m_dM2ta = BitConverter.ToInt32(byByteOrder, 0);
+                        m_dM2ta = BitConverter.ToSingle(byByteOrder, 0);
                         break;
                     case 320:
                         m_sColm = GetStrOmitCRLF(Encoding.ASCII.GetString(byByteOrder), " ");
@@ -323,13 +323,13 @@ namespace clsImgAggrPrj
                         m_sFilt = GetStrOmitCRLF(Encoding.ASCII.GetString(byByteOrder), " ");
                         break;
                     case 344:
-                        m_dCamr = BitConverter.ToInt32(byByteOrder, 0);
+                        m_dCamr = BitConverter.ToSingle(byByteOrder, 0);
                         break;
                     case 348:
-                        m_dVltg = BitConverter.ToInt32(byByteOrder, 0);
+                        m_dVltg = BitConverter.ToSingle(byByteOrder, 0);
                         break;
                     case 352:
-                        m_dCrnt = BitConverter.ToInt32(byByteOrder, 0);
+                        m_dCrnt = BitConverter.ToSingle(byByteOrder, 0);
                         break;
                     case 356:
                         m_sFocs = GetStrOmitCRLF(Encoding.ASCII.GetString(byByteOrder), " ");
@@ -341,7 +341,7 @@ namespace clsImgAggrPrj
                         m_iCshp = BitConverter.ToInt32(byByteOrder, 0);
                         break;
                     case 452:
-                        m_dWvib = BitConverter.ToInt32(byByteOrder, 0);
+                        m_dWvib = BitConverter.ToSingle(byByteOrder, 0);
                         break;
                     case 456:
                         m_sRes2 = GetStrOmitCRLF(Encoding.ASCII.GetString(byByteOrder), " ");
@@ -353,37 +353,37 @@ namespace clsImgAggrPrj
                         m_sBmax = GetStrOmitCRLF(Encoding.ASCII.GetString(byByteOrder), " ");
                         break;
                     case 520:
-                        m_dPhi0 = BitConverter.ToInt32(byByteOrder, 0);
+                        m_dPhi0 = BitConverter.ToSingle(byByteOrder, 0);
                         break;
                     case 524:
-                        m_dPhis = BitConverter.ToInt32(byByteOrder, 0);
+                        m_dPhis = BitConverter.ToSingle(byByteOrder, 0);
                         break;
                     case 528:
-                        m_dPhie = BitConverter.ToInt32(byByteOrder, 0);
+                        m_dPhie = BitConverter.ToSingle(byByteOrder, 0);
                         break;
                     case 532:
                         m_lOscn = BitConverter.ToInt32(byByteOrder, 0);
                         break;
                     case 536:
-                        m_dFext = BitConverter.ToInt32(byByteOrder, 0);
+                        m_dFext = BitConverter.ToSingle(byByteOrder, 0);
                         break;
                     case 540:
-                        m_dDrtx = BitConverter.ToInt32(byByteOrder, 0);
+                        m_dDrtx = BitConverter.ToSingle(byByteOrder, 0);
                         break;
                     case 544:
-                        m_dDrtz = BitConverter.ToInt32(byByteOrder, 0);
+                        m_dDrtz = BitConverter.ToSingle(byByteOrder, 0);
                         break;
                     case 548:
-                        m_dOmga = BitConverter.ToInt32(byByteOrder, 0);
+                        m_dOmga = BitConverter.ToSingle(byByteOrder, 0);
                         break;
                     case 552:
-                        m_dFkai = BitConverter.ToInt32(byByteOrder, 0);
+                        m_dFkai = BitConverter.ToSingle(byByteOrder, 0);
                         break;
                     case 556:
-                        m_dThta = BitConverter.ToInt32(byByteOrder, 0);
+                        m_dThta = BitConverter.ToSingle(byByteOrder, 0);
                         break;
                     case 560:
-                        m_dMu = BitConverter.ToInt32(byByteOrder, 0);
+                        m_dMu = BitConverter.ToSingle(byByteOrder, 0);
                         break;
                     case 564:
                         m_sRes3 = GetStrOmitCRLF(Encoding.ASCII.GetString(byByteOrder), " ");
@@ -395,10 +395,10 @@ namespace clsImgAggrPrj
                         m_lZpxl = BitConverter.ToInt32(byByteOrder, 0);
                         break;
                     case 752:
-                        m_dXsiz = BitConverter.ToInt32(byByteOrder, 0);
+                        m_dXsiz = BitConverter.ToSingle(byByteOrder, 0);
                         break;
                     case 756:
-                        m_dZsiz = BitConverter.ToInt32(byByteOrder, 0);
+                        m_dZsiz = BitConverter.ToSingle(byByteOrder, 0);
                         break;
                     case 760:
                         m_lRlng = BitConverter.ToInt32(byByteOrder, 0);
@@ -413,13 +413,13 @@ namespace clsImgAggrPrj
                         m_lIpnm = BitConverter.ToInt32(byByteOrder, 0);
                         break;
                     case 776:
-                        m_dRato = BitConverter.ToInt32(byByteOrder, 0);
+                        m_dRato = BitConverter.ToSingle(byByteOrder, 0);
                         break;
                     case 780:
-                        m_dFt_1 = BitConverter.ToInt32(byByteOrder, 0);
+                        m_dFt_1 = BitConverter.ToSingle(byByteOrder, 0);
                         break;
                     case 784:
-                        m_dFt_2 = BitConverter.ToInt32(byByteOrder, 0);
+                        m_dFt_2 = BitConverter.ToSingle(byByteOrder, 0);
                         break;
                     case 788:
                         m_sHost = GetStrOmitCRLF(Encoding.ASCII.GetString(byByteOrder), " ");
@@ -684,8 +684,7 @@ namespace clsImgAggrPrj
                         }
                     });
 
-                DataMax += cImgData.DataMax;
-                DataMin += cImgData.DataMin;
+                setDataMaxMin();
                 bRet = true;
             }
             catch (Exception ex)

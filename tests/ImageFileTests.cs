@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using Xunit;
 
 namespace clsImgAggrPrj.Tests
@@ -45,6 +46,10 @@ namespace clsImgAggrPrj.Tests
             string[] arrLine = getHeader(cTif, emDataImage.PilatusTif);
             Assert.Contains("# ImageWidth: 4", arrLine);
             Assert.Contains("# ImageDescription: \r\n## Pixel_size 172e-6 m x 172e-6 m\r\n## Exposure_time 1.0 s\r\n", arrLine);
+            Assert.Contains("# Copyright: (c) test", arrLine);
+            // a second file read into the same object replaces the first one's entries
+            Assert.True(cTif.SetImageFile(TestFiles.WriteTif(m_sDir, "b.tif", new[,] { { 1 }, { 2 } }, "b")));
+            Assert.Equal(new[] { "# ImageWidth: 2" }, getHeader(cTif, emDataImage.PilatusTif).Where(s => s.StartsWith("# ImageWidth")));
 
             clsPilatusTif cHead = new clsPilatusTif();
             Assert.True(cHead.SetHeaderInfo(sFile));
@@ -57,11 +62,46 @@ namespace clsImgAggrPrj.Tests
             assertPixels(cFar, PIX);
         }
 
+        /// <summary>The TIFF with its pixel block (at the end of the file) replaced by byPix.</summary>
+        private string withPixels(string sFile, string sName, byte[] byPix)
+        {
+            byte[] byArr = File.ReadAllBytes(sFile);
+            string sNew = Path.Combine(m_sDir, sName);
+            File.WriteAllBytes(sNew, byArr.Take(byArr.Length - PIX.Length * 4).Concat(byPix).ToArray());
+            return sNew;
+        }
+
+        [Fact]
+        public void PilatusTifByteOrderAndSampleSizes()
+        {
+            clsPilatusTif cBig = new clsPilatusTif();
+            Assert.True(cBig.SetImageFile(TestFiles.WriteTif(m_sDir, "mm.tif", PIX, "d", 0, true)), cBig.ErrMsg);
+            Assert.Equal("Motorola", cBig.BiteOrder);
+            Assert.Equal(emDataType.Int, cBig.DataType);
+            assertPixels(cBig, PIX);
+
+            // pixels row by row, 16-bit and 64-bit
+            int[,] arrSmall = { { 0, 5, 300 }, { 1000, 999, 700 }, { -1, 7, 400 }, { 2, 3, 4 } };
+            string sFile = TestFiles.WriteTif(m_sDir, "ii.tif", PIX, "d");
+            clsPilatusTif cShort = new clsPilatusTif();
+            byte[] byShort = Enumerable.Range(0, 12).SelectMany(i => BitConverter.GetBytes((short)arrSmall[i % 4, i / 4])).ToArray();
+            Assert.True(cShort.SetImageFile(withPixels(sFile, "16.tif", byShort), emDataType.Short), cShort.ErrMsg);
+            assertPixels(cShort, arrSmall);
+            clsPilatusTif cDouble = new clsPilatusTif();
+            byte[] byDouble = Enumerable.Range(0, 12).SelectMany(i => BitConverter.GetBytes((double)PIX[i % 4, i / 4])).ToArray();
+            Assert.True(cDouble.SetImageFile(withPixels(sFile, "64.tif", byDouble), emDataType.Double), cDouble.ErrMsg);
+            assertPixels(cDouble, PIX);
+
+            clsPilatusTif cZero = new clsPilatusTif();
+            Assert.True(cZero.SetImageFile(TestFiles.WriteTif(m_sDir, "zero.tif", new int[4, 3], "d")), cZero.ErrMsg);
+            Assert.Equal(0, cZero.DataMin);
+        }
+
         [Fact]
         public void PilatusTifWrittenBytesReadBackAndCopyOfAnotherImage()
         {
             double[][] arrData = Enumerable.Range(0, 4).Select(x => Enumerable.Range(0, 3).Select(y => (double)PIX[x, y]).ToArray()).ToArray();
-            byte[] byArr = new clsPilatusTif().SetImgByteData(4, 3, 1024, "# Exposure_time 2.0 s\r\n", arrData);
+            byte[] byArr = new clsPilatusTif().SetImgByteData(4, 3, 1024, "# Exposure_time 2.0 s 試料\r\n", arrData);
             string sFile = Path.Combine(m_sDir, "w.tif");
             File.WriteAllBytes(sFile, byArr);
 
@@ -69,7 +109,8 @@ namespace clsImgAggrPrj.Tests
             Assert.True(cTif.SetImageFile(sFile, emDataType.Int), cTif.ErrMsg);
             assertPixels(cTif, PIX);
             Assert.Equal(4, cTif.IFDInfoDatas.Single(st => st.stTag.sTag == "ImageLength").iDataType);
-            Assert.Equal("# Exposure_time 2.0 s\r\n", cTif.IFDInfoDatas.Single(st => st.stTag.sTag == "ImageDescription").sData);
+            Assert.Equal("# Exposure_time 2.0 s 試料\r\n", cTif.IFDInfoDatas.Single(st => st.stTag.sTag == "ImageDescription").sData);
+            Assert.Equal(4 * 3 * 4, cTif.IFDInfoDatas.Single(st => st.stTag.sTag == "StripByteCounts").iData);
 
             clsPilatusCbf cCbf = new clsPilatusCbf();
             Assert.True(cCbf.SetImageFile(TestFiles.WriteCbf(m_sDir, "c.cbf", PIX)));
@@ -98,6 +139,26 @@ namespace clsImgAggrPrj.Tests
             Assert.Contains("## PixelSize: 172e-6 m x 172e-6 m", arrLine);
             Assert.Contains("## Silicon sensor, thickness 0.000320 m", arrLine);
             Assert.Contains("## Count CutOff: 1048575", arrLine);
+        }
+
+        [Fact]
+        public void PilatusCbfWithoutClosingMarkerOrCutShort()
+        {
+            Encoding enc = Encoding.GetEncoding("ISO-8859-1");
+            string sCbf = enc.GetString(File.ReadAllBytes(TestFiles.WriteCbf(m_sDir, "m.cbf", PIX)));
+            sCbf = sCbf.Substring(0, sCbf.IndexOf("\r\n--CIF-BINARY-FORMAT-SECTION----"));
+            string sNoEnd = Path.Combine(m_sDir, "noend.cbf");
+            File.WriteAllBytes(sNoEnd, enc.GetBytes(sCbf));
+            clsPilatusCbf cCbf = new clsPilatusCbf();
+            Assert.True(cCbf.SetImageFile(sNoEnd), cCbf.ErrMsg);
+            assertPixels(cCbf, PIX);
+
+            // the last pixel (7 bytes) cut off: it stays 0
+            string sCut = Path.Combine(m_sDir, "cut.cbf");
+            File.WriteAllBytes(sCut, enc.GetBytes(sCbf.Substring(0, sCbf.Length - 7)));
+            clsPilatusCbf cCut = new clsPilatusCbf();
+            Assert.True(cCut.SetImageFile(sCut), cCut.ErrMsg);
+            Assert.Equal(new double[] { 40000, 0 }, new[] { cCut.getImgData(2, 2), cCut.getImgData(3, 2) });
         }
 
         [Fact]
@@ -208,6 +269,20 @@ namespace clsImgAggrPrj.Tests
             Assert.True(cRaxis.SumImgData(cRaxisOne));
             Assert.Equal(80000, cRaxis.getImgData(700, 2));
             Assert.Equal(60000, cRaxis.getImgData(3, 1499));
+            // maximum and minimum of the sum, not the sums of each image's
+            clsRaxisImg cRaxisTwo = new clsRaxisImg();
+            Dictionary<Tuple<int, int>, int> dicTwo = new Dictionary<Tuple<int, int>, int> { { Tuple.Create(0, 0), 1000 }, { Tuple.Create(1499, 0), 5 } };
+            Assert.True(cRaxisTwo.SetImageFile(TestFiles.WriteRaxis(m_sDir, "2.osc", dicTwo)));
+            Assert.True(cRaxis.SumImgData(cRaxisTwo));
+            Assert.Equal(new double[] { 80000, 45 }, new[] { cRaxis.DataMax, cRaxis.DataMin });
+            clsPilatusCbf cCbfSum = new clsPilatusCbf();
+            foreach (int[,] arrOne in new[] { new int[,] { { 10 }, { 100 } }, new int[,] { { 100 }, { 10 } } })
+            {
+                clsPilatusCbf cOne = new clsPilatusCbf();
+                Assert.True(cOne.SetImageFile(TestFiles.WriteCbf(m_sDir, "s" + arrOne[0, 0] + ".cbf", arrOne)));
+                Assert.True(cCbfSum.SumImgData(cOne));
+            }
+            Assert.Equal(new double[] { 110, 110 }, new[] { cCbfSum.DataMax, cCbfSum.DataMin });
 
             clsImgData cAdd = cCbf.Clone();
             Assert.True(cAdd.addImgData(cTif));
@@ -218,6 +293,14 @@ namespace clsImgAggrPrj.Tests
             Assert.Equal(200000, cAdd.DataMax);
             Assert.Equal(4, cAdd.DataMin);
             assertPixels(cCbf, arrDouble);
+
+            clsPilatusCbf cZero = new clsPilatusCbf();
+            Assert.True(cZero.SetImageFile(TestFiles.WriteCbf(m_sDir, "zero.cbf", new int[4, 3])));
+            clsImgData cZeroSum = cZero.Clone();
+            Assert.True(cZeroSum.addImgData(cZero), cZeroSum.ErrMsg);
+            cZeroSum.setImgData(0, 0, -4);
+            Assert.True(cZeroSum.aveImgData(cZero), cZeroSum.ErrMsg);
+            Assert.Equal(-2, cZeroSum.getImgData(0, 0));
         }
 
         [Fact]
@@ -226,6 +309,7 @@ namespace clsImgAggrPrj.Tests
             clsPilatusCbf cImg = new clsPilatusCbf();
             Assert.True(cImg.SetImageFile(TestFiles.WriteCbf(m_sDir, "i.cbf", PIX)));
             clsImgData cDark = cImg.Clone();
+            Assert.Equal(emDataType.Int, cDark.DataType);
             Assert.True(cDark.addImgData(cImg));
             for (int x = 0; x < 4; x++) { for (int y = 0; y < 3; y++) { cDark.setImgData(x, y, 2 * (x + y)); } }
 
@@ -237,6 +321,15 @@ namespace clsImgAggrPrj.Tests
             }
             Assert.True(cImg.adjustStdData(null, 0.5));
             Assert.Equal((PIX[1, 0] - 1) / 2.0, cImg.getImgData(1, 0));
+
+            // no pixels read (header only): nothing adjusted, and it says so
+            clsPilatusTif cHead = new clsPilatusTif();
+            Assert.True(cHead.SetHeaderInfo(TestFiles.WriteTif(m_sDir, "h.tif", PIX, "d")));
+            Assert.False(cHead.adjustStdData(null, 2));
+            Assert.NotEqual("", cHead.ErrMsg);
+            clsPilatusTif cShown = new clsPilatusTif();
+            Assert.True(cShown.SetImageFile(TestFiles.WriteTif(m_sDir, "t.tif", PIX, "d"), emDataType.Int));
+            Assert.Equal(emDataType.Int, cShown.Clone().ShowType);
         }
     }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 
 namespace clsImgAggrPrj.Tests
@@ -17,37 +18,46 @@ namespace clsImgAggrPrj.Tests
             return sDir;
         }
 
-        /// <summary>Pilatus TIFF: 32-bit signed pixels (row by row), with an ImageDescription; iGap bytes before the IFD.</summary>
-        public static string WriteTif(string sDir, string sName, int[,] arrPix, string sDescription, int iGap = 0)
+        /// <summary>Pilatus TIFF: 32-bit signed pixels (row by row), with an ImageDescription and a Copyright; iGap bytes before the IFD.</summary>
+        public static string WriteTif(string sDir, string sName, int[,] arrPix, string sDescription, int iGap = 0, bool bBigEndian = false)
         {
             int iWidth = arrPix.GetLength(0);
             int iHeight = arrPix.GetLength(1);
             byte[] byDesc = Encoding.ASCII.GetBytes(sDescription);
+            byte[] byCopy = Encoding.ASCII.GetBytes("(c) test");
             int iDescPos = 200 + iGap;
-            int iOffset = iDescPos + byDesc.Length;
-            ushort[,] arrEntry = { { 256, 4 }, { 257, 4 }, { 258, 3 }, { 259, 3 }, { 262, 3 }, { 270, 2 }, { 273, 4 }, { 278, 4 }, { 279, 4 }, { 339, 3 } };
-            int[] arrValue = { iWidth, iHeight, 32, 1, 1, iDescPos, iOffset, iHeight, iWidth * iHeight * 4, 2 };
+            int iOffset = iDescPos + byDesc.Length + byCopy.Length;
+            ushort[,] arrEntry = { { 256, 4 }, { 257, 4 }, { 258, 3 }, { 259, 3 }, { 262, 3 }, { 270, 2 }, { 273, 4 }, { 278, 4 }, { 279, 4 }, { 339, 3 }, { 33432, 2 } };
+            int[] arrValue = { iWidth, iHeight, 32, 1, 1, iDescPos, iOffset, iHeight, iWidth * iHeight * 4, 2, iDescPos + byDesc.Length };
 
             MemoryStream ms = new MemoryStream();
             BinaryWriter bw = new BinaryWriter(ms);
-            bw.Write(Encoding.ASCII.GetBytes("II"));
-            bw.Write((short)42);
-            bw.Write(8 + iGap);
+            Action<long, int> put = (lVal, iLen) =>
+            {
+                byte[] by = BitConverter.GetBytes(lVal).Take(iLen).ToArray();
+                if (bBigEndian) { Array.Reverse(by); }
+                bw.Write(by);
+            };
+            bw.Write(Encoding.ASCII.GetBytes(bBigEndian ? "MM" : "II"));
+            put(42, 2);
+            put(8 + iGap, 4);
             bw.Write(new byte[iGap]);
-            bw.Write((short)arrValue.Length);
+            put(arrValue.Length, 2);
             for (int i = 0; i < arrValue.Length; i++)
             {
-                bw.Write(arrEntry[i, 0]);
-                bw.Write(arrEntry[i, 1]);
-                bw.Write(arrEntry[i, 0] == 270 ? byDesc.Length : 1);
-                bw.Write(arrValue[i]);
+                put(arrEntry[i, 0], 2);
+                put(arrEntry[i, 1], 2);
+                put(arrEntry[i, 1] != 2 ? 1 : arrEntry[i, 0] == 270 ? byDesc.Length : byCopy.Length, 4);
+                // a SHORT value stands in the first two bytes of the value field
+                if (arrEntry[i, 1] == 3) { put(arrValue[i], 2); put(0, 2); } else { put(arrValue[i], 4); }
             }
             bw.Write(0);
             bw.Write(new byte[iDescPos - ms.Position]);
             bw.Write(byDesc);
+            bw.Write(byCopy);
             for (int y = 0; y < iHeight; y++)
             {
-                for (int x = 0; x < iWidth; x++) { bw.Write(arrPix[x, y]); }
+                for (int x = 0; x < iWidth; x++) { put(arrPix[x, y], 4); }
             }
             return write(sDir, sName, ms.ToArray());
         }
