@@ -255,6 +255,7 @@ namespace clsImgAggrPrj
                     }
                 }
 
+                if (iCnt == 0) { return bret; }
 
                 // 平均を算出
                 retAve = dTotal / iCnt;

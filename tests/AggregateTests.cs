@@ -87,6 +87,9 @@ namespace clsImgAggrPrj.Tests
             Assert.Equal(arrVal.Average(), dAve, 9);
             Assert.Equal(arrVal.Select(d => Math.Pow(d - arrVal.Average(), 2)).Average(), dVariance, 9);
             Assert.Equal(Math.Sqrt(dVariance), dStdDev, 9);
+            // only masked points: no mean
+            Assert.False(m_cAggr.GetMeanVariance(new List<Point> { m_arrRing[0] }, ref dAve, ref dVariance, ref dStdDev));
+            Assert.Equal(new[] { 0.0, 0.0 }, new[] { dAve, dStdDev });
 
             m_cAggr.SetMaskData(Enumerable.Range(0, SIZE).Select(i => new int[SIZE]).ToArray());
             arrCrd = new List<Point>(m_arrRing);
