@@ -105,6 +105,9 @@ namespace clsImgAggrPrj
         public static bool getCenterPosition(Point p1, Point p2, Point p3, ref double retCenterX, ref double retCenterY)
         {
             bool bRet = false;
+            //式はp1と他の2点のY座標の差で割るため、Y座標が異なる点をp1にする
+            if (p1.Y == p3.Y && p2.Y != p1.Y) { return getCenterPosition(p2, p1, p3, ref retCenterX, ref retCenterY); }
+            if (p1.Y == p2.Y && p3.Y != p1.Y) { return getCenterPosition(p3, p1, p2, ref retCenterX, ref retCenterY); }
             double y1 = ((Math.Pow(p1.X, 2) - Math.Pow(p3.X, 2) + Math.Pow(p1.Y, 2) - Math.Pow(p3.Y, 2)) / (2.0 * ((double)p1.Y - (double)p3.Y)));
             double y2 = ((Math.Pow(p1.X, 2) - Math.Pow(p2.X, 2) + Math.Pow(p1.Y, 2) - Math.Pow(p2.Y, 2)) / (2.0 * ((double)p1.Y - (double)p2.Y)));
             double y3 = (((double)p1.X - (double)p3.X) / ((double)p1.Y - (double)p3.Y) - ((double)p1.X - (double)p2.X) / ((double)p1.Y - (double)p2.Y));

@@ -92,6 +92,11 @@ namespace clsImgAggrPrj.Tests
             Assert.Equal(50, dX, 9);
             Assert.Equal(40, dY, 9);
             Assert.False(clsSettingUtil.getCenterPosition(new Point(0, 0), new Point(10, 0), new Point(20, 0), ref dX, ref dY));
+            // two of the points on one row
+            Assert.True(clsSettingUtil.getCenterPosition(new Point(25, 40), new Point(50, 65), new Point(75, 40), ref dX, ref dY));
+            Assert.Equal(new[] { 50.0, 40.0 }, new[] { Math.Round(dX, 9), Math.Round(dY, 9) });
+            Assert.True(clsSettingUtil.getCenterPosition(new Point(25, 40), new Point(75, 40), new Point(50, 15), ref dX, ref dY));
+            Assert.Equal(new[] { 50.0, 40.0 }, new[] { Math.Round(dX, 9), Math.Round(dY, 9) });
 
             Assert.Equal(30.0, clsSettingUtil.getEllipseDist(30, 20, 0), 9);
             Assert.Equal(20.0, clsSettingUtil.getEllipseDist(30, 20, Math.PI / 2), 9);
