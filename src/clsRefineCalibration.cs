@@ -335,7 +335,7 @@ namespace clsImgAggrPrj
                 for (int i = 0; i < dataLen; i++)
                 {
                     retArr[i, 0] = arrImgCal[i].i.ToString();
-                    retArr[i, 1] = arrImgCal[i].dValue.ToString();
+                    retArr[i, 1] = arrImgCal[i].dValue.ToString(CultureInfo.InvariantCulture);
                 }
             }
             return retArr;
@@ -376,7 +376,7 @@ namespace clsImgAggrPrj
                 }
                 ret = true;
             }
-            catch (Exception) { ret = false; }
+            catch (Exception e) { ERR_MSG = e.Message; ret = false; }
             return ret;
         }
 
@@ -428,11 +428,13 @@ namespace clsImgAggrPrj
                     //-------------------
                     // パラメータに初期値を代入する
                     //-------------------
-                    sLine = sParamA + "=" + arrDef[i].dDefPeak.ToString() + ";";
+                    sLine = sParamA + "=" + arrDef[i].dDefPeak.ToString(CultureInfo.InvariantCulture) + ";";
                     retCmd.Add(sLine);
-                    sLine = sParamB + "=" + arrDef[i].dDefPkIdx.ToString() + ";";
+                    sLine = sParamB + "=" + arrDef[i].dDefPkIdx.ToString(CultureInfo.InvariantCulture) + ";";
                     retCmd.Add(sLine);
-                    sLine = sParamC + "=" + arrDef[i].dDefHalfDist.ToString() + ";";
+                    sLine = sParamC + "=" + arrDef[i].dDefHalfDist.ToString(CultureInfo.InvariantCulture) + ";";
+                    retCmd.Add(sLine);
+                    sLine = sParamD + "=0;";
                     retCmd.Add(sLine);
                     //-------------------
                     // 関数内にパラメータを格納する
@@ -791,7 +793,7 @@ namespace clsImgAggrPrj
             {
                 stImageInfo objChk = arrWidth[i];
                 if (Double.IsNaN(objChk.dValue) ||
-                    Double.IsInfinity(objChk.dValue)) { continue; }
+                    Double.IsInfinity(objChk.dValue) || objChk.dValue <= 0) { continue; }
                 stPointInfo obj = new stPointInfo();
                 //---
                 // 2乗の設定

@@ -17,8 +17,7 @@ namespace clsImgAggrPrj
 			clsSurveyCalData cloneObj = new clsSurveyCalData();
 			cloneObj.d = this.d;
 			cloneObj.bEnabled = this.bEnabled;
-			cloneObj.stArrData = new stImageInfo[this.stArrData.Length];
-			this.stArrData.CopyTo(cloneObj.stArrData, 0);
+			cloneObj.stArrData = (stImageInfo[])this.stArrData?.Clone();
 
 			return cloneObj;  
 		}  

@@ -81,6 +81,12 @@ namespace clsImgAggrPrj.Tests
             int iPeak = 0;
             Assert.True(m_cRefine.getCenterValueInfo(arrUp, 13, ref iPeak));
             Assert.Equal(13, iPeak);
+            // a zero sample is left out of the logarithmic fit
+            List<stImageInfo> arrZero = Enumerable.Range(-6, 13).Select(i => new stImageInfo { i = i, bEnabled = true, pPos = new Point(i, 0), dValue = i == -6 ? 0 : 1000 * Math.Exp(-Math.Pow(i - 2, 2) / 8) }).ToList();
+            Point pVertex = new Point();
+            string sVertexErr = "";
+            m_cRefine.getVertexInfo(arrZero, ref iPeak, ref pVertex, ref sVertexErr);
+            Assert.Equal(new object[] { "", 2 }, new object[] { sVertexErr, pVertex.X });
 
             string sErr = "";
             stCalibrationParam stTotal = m_cRefine.RefineCalibrationParam(5, stFlg, arrParam.ToArray(), ref sErr);

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Xunit;
 
 namespace clsImgAggrPrj.Tests
@@ -46,6 +48,37 @@ namespace clsImgAggrPrj.Tests
             stGnuFitDefInfo[] arrDef = { new stGnuFitDefInfo { bEnabled = false }, new stGnuFitDefInfo { bEnabled = true, iMaxIdx = 5 } };
             cRefine.getGnuCommand(arrDef, new[] { "a.txt", "b.txt" }, "sav.txt", "", true, ref arrCmd, ref arrParam);
             Assert.DoesNotContain(", ,", arrCmd.Single(s => s.StartsWith("plot ")));
+        }
+
+        [Fact]
+        public void FitInputUnderDecimalCommaAndWriteError()
+        {
+            clsRefineCalibration cRefine = new clsRefineCalibration();
+            string sDir = TestFiles.NewDir();
+            string sDat = Path.Combine(sDir, "dat.txt");
+            stGnuFitDefInfo[] arrDef = null;
+            string[] arrPath = null;
+            List<string> arrCmd = new List<string>();
+            string[] arrParam = null;
+            CultureInfo cCulture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.True(cRefine.saveDataFile(new[] { getProfile(2.3, true) }, new[] { sDat }, ref arrDef, ref arrPath));
+                cRefine.getGnuCommand(arrDef, arrPath, "sav.txt", "", false, ref arrCmd, ref arrParam);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = cCulture;
+            }
+            // gnuplot reads numbers with a decimal point, and each fit parameter has a start value
+            Assert.All(File.ReadAllLines(sDat), s => Assert.Matches(@"^-?\d+\t[-0-9.E]+$", s));
+            Assert.Equal(new[] { "a0", "b0", "c0", "d0" }, arrCmd.Take(4).Select(s => s.Split('=')[0]));
+            Assert.All(arrCmd.Take(4), s => Assert.Matches(@"^[abcd]0=[-0-9.E]+;$", s));
+
+            Assert.False(cRefine.saveDataFile(new[] { getProfile(0, true) }, new[] { Path.Combine(sDir, "none", "dat.txt") }, ref arrDef, ref arrPath));
+            Assert.Contains("none", cRefine.ERR_MSG);
+            Assert.Null(new clsSurveyCalData().Clone().stArrData);
         }
     }
 }
