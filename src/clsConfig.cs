@@ -583,7 +583,7 @@ namespace clsImgAggrPrj
             InputFolder = clsSource.InputFolder;
             ProcessAll = clsSource.ProcessAll;
             ProcessAllName = clsSource.ProcessAllName;
-            Range = new List<clsRangeSpecification>(clsSource.Range);
+            Range = clsSource.Range.ConvertAll(c => c.Clone());
             OutputFolder = clsSource.OutputFolder;
             // normalize            
             Normalize = clsSource.Normalize.Clone();
@@ -596,8 +596,8 @@ namespace clsImgAggrPrj
             Phi = clsSource.Phi;
             ConversionFactorType = clsSource.ConversionFactorType;
             ConversionFactor = clsSource.ConversionFactor;
-            CounterFiles = new List<clsCounterFileItem>(clsSource.CounterFiles);
-            Categories = new List<clsCategoryItem>(clsSource.Categories );
+            CounterFiles = clsSource.CounterFiles.ConvertAll(c => c.Clone());
+            Categories = clsSource.Categories.ConvertAll(c => c.Clone());
             Air = clsSource.Air.Clone();
             Cell = clsSource.Cell.Clone();
             Background = clsSource.Background.Clone();
@@ -606,10 +606,10 @@ namespace clsImgAggrPrj
             DatAverageOutputFolder = clsSource.DatAverageOutputFolder;
             Sub1OutputFolder = clsSource.Sub1OutputFolder;
             Sub1Background = clsSource.Sub1Background.Clone();
-            Sub1Samples = new List<clsSubtractFile>(clsSource.Sub1Samples);
+            Sub1Samples = clsSource.Sub1Samples.ConvertAll(c => c.Clone());
             Sub2OutputFolder = clsSource.Sub2OutputFolder;
             Sub3OutputFolder = clsSource.Sub3OutputFolder;
-            Sub3Samples = new List<clsSubtractFile>(clsSource.Sub3Samples);
+            Sub3Samples = clsSource.Sub3Samples.ConvertAll(c => c.Clone());
             Sub3SampleCounterNo = clsSource.Sub3SampleCounterNo;
             AbsWWaterFile = clsSource.AbsWWaterFile;
             AbsGcGcFile = clsSource.AbsGcGcFile;
@@ -644,7 +644,7 @@ namespace clsImgAggrPrj
             clsNew.ProcessAllName = this.ProcessAllName;
             if (this.Range != null)
             {
-                clsNew.Range = new List<clsRangeSpecification>(this.Range);
+                clsNew.Range = this.Range.ConvertAll(c => c.Clone());
             }
             clsNew.OutputFolder = this.OutputFolder;
             clsNew.OutputType = this.OutputType;
@@ -659,11 +659,11 @@ namespace clsImgAggrPrj
             clsNew.ConversionFactor = ConversionFactor;
             if (CounterFiles != null)
             {
-                clsNew.CounterFiles = new List<clsCounterFileItem>(this.CounterFiles);
+                clsNew.CounterFiles = this.CounterFiles.ConvertAll(c => c.Clone());
             }
             if (Categories != null)
             {
-                clsNew.Categories = new List<clsCategoryItem>(this.Categories);
+                clsNew.Categories = this.Categories.ConvertAll(c => c.Clone());
             }
             clsNew.Air = Air.Clone();
             clsNew.Cell = Cell.Clone();
@@ -673,10 +673,10 @@ namespace clsImgAggrPrj
             clsNew.DatAverageOutputFolder = this.DatAverageOutputFolder;
             clsNew.Sub1OutputFolder = this.Sub1OutputFolder;
             clsNew.Sub1Background = this.Sub1Background.Clone();
-            clsNew.Sub1Samples =new List<clsSubtractFile>(this.Sub1Samples);
+            clsNew.Sub1Samples = this.Sub1Samples.ConvertAll(c => c.Clone());
             clsNew.Sub2OutputFolder = this.Sub2OutputFolder;
             clsNew.Sub3OutputFolder = this.Sub3OutputFolder;
-            clsNew.Sub3Samples = new List<clsSubtractFile>(this.Sub3Samples);
+            clsNew.Sub3Samples = this.Sub3Samples.ConvertAll(c => c.Clone());
             clsNew.Sub3SampleCounterNo = this.Sub3SampleCounterNo;
             clsNew.AbsWWaterFile = this.AbsWWaterFile;
             clsNew.AbsGcGcFile = this.AbsGcGcFile;
@@ -778,7 +778,7 @@ namespace clsImgAggrPrj
             clsNew.Name = this.Name;
             if (this.RangeItem != null)
             {
-                clsNew.RangeItem = new List<clsFileItem>(this.RangeItem);
+                clsNew.RangeItem = this.RangeItem.ConvertAll(c => c.Clone());
             }
             return clsNew;
         }

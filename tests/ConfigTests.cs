@@ -65,8 +65,20 @@ namespace clsImgAggrPrj.Tests
             cLoad.setConfCali();
             Assert.Equal(250.5, cLoad.CONFIG_INFO.Distance);
 
-            foreach (clsConfig cCopy in new[] { cLoad.CONFIG_INFO.Clone(), new clsConfig(cLoad.CONFIG_INFO) })
+            clsConfig cOrig = cLoad.CONFIG_INFO;
+            cOrig.Categories.Add(new clsCategoryItem { Type = "sample" });
+            cOrig.Range.Add(new clsRangeSpecification { RangeItem = { new clsFileItem() } });
+            cOrig.Sub1Samples.Add(new clsSubtractFile());
+            cOrig.Sub3Samples.Add(new clsSubtractFile());
+            foreach (clsConfig cCopy in new[] { cOrig.Clone(), new clsConfig(cOrig) })
             {
+                cCopy.CounterFiles[1].File = "c.txt";
+                cCopy.Categories[0].File.Add("x.tif");
+                cCopy.Range[0].RangeItem[0].FileName = "x.tif";
+                cCopy.Sub1Samples[0].File = "x.dat";
+                cCopy.Sub3Samples[0].File = "x.dat";
+                Assert.Equal(new object[] { "b.txt", 0, "", "", "" },
+                    new object[] { cOrig.CounterFiles[1].File, cOrig.Categories[0].File.Count, cOrig.Range[0].RangeItem[0].FileName, cOrig.Sub1Samples[0].File, cOrig.Sub3Samples[0].File });
                 cCopy.Normalize.Multiplier = 7.5;
                 cCopy.Autorun.Mode = 2;
                 cCopy.Autorun.OutputFolder = "other";
